@@ -329,8 +329,9 @@ namespace ValraRen.Obvobex.Connection
                     DatabaseConnection newConnection = new DatabaseConnection(ConnectionRegistryKeys.OpenSubKey(ConnectionRegistryName));
                     Result.Add(newConnection);
                     // The match is on the subkey name, not on Name, so a subkey whose name differs
-                    // from GetRegistryName(Name) can still be matched.
-                    if (ConnectionRegistryName.Equals(LastUsedRegistryName)) {
+                    // from GetRegistryName(Name) can still be matched. Registry key names are
+                    // case-insensitive (Mono lists them in lower case).
+                    if (ConnectionRegistryName.Equals(LastUsedRegistryName, StringComparison.OrdinalIgnoreCase)) {
                         LastUsedConnection = newConnection;
                     }
                 }
@@ -434,24 +435,12 @@ namespace ValraRen.Obvobex.Connection
         }
 
         public IList<string> ExecuteReaderAsStringList(string Query, int Timeout = 0) {
-            List<string> Result = new List<string>();
             // This opens a new connection on InitialCatalog for each call and disposes it once all
-            // rows are read.
+            // rows are read. Only the first column of each row is kept; a DBNull value becomes an
+            // empty string.
             using(IDbConnection Conn = GetConnection()) {
-                using(IDbCommand Cmd = Conn.CreateCommand()) {
-                    Cmd.CommandText = Query;
-                    // A Timeout of 0 lets the command run without a time limit.
-                    Cmd.CommandTimeout = Timeout;
-                    using(IDataReader Rdr = Cmd.ExecuteReader()) {
-                        while(Rdr.Read()) {
-                            // Only the first column of each row is kept; a DBNull value becomes an
-                            // empty string.
-                            Result.Add(Rdr[0].ToString());
-                        }
-                    }
-                }
+                return Conn.ExecuteList<string>(Query, Timeout);
             }
-            return Result;
         }
     }
 }
