@@ -1,5 +1,5 @@
 using Microsoft.Win32;
-using ValraRen.Obvobex.ScheduleMonitor.Menu;
+using static ValraRen.Obvobex.ScheduleMonitor.Menu;
 using System;
 
 

@@ -159,7 +159,7 @@ namespace ValraRen.Obvobex.ScheduleMonitor
 			catch (Exception) { }
 		}
 
-		public bool ProcessCmdKey(Form ParentForm, ref Message Msg, Keys KeyData)
+		public bool ProcessCmdKey(Form ParentForm, ref System.Windows.Forms.Message Msg, Keys KeyData)
 		{
 			return _ScheduleControl.ProcessCmdKey(ParentForm, ref Msg, KeyData);
 		}
@@ -214,7 +214,7 @@ namespace ValraRen.Obvobex.ScheduleMonitor
 			catch (Exception) { }
 		}
 
-		protected override bool ProcessCmdKey(ref Message Msg, Keys KeyData)
+		protected override bool ProcessCmdKey(ref System.Windows.Forms.Message Msg, Keys KeyData)
 		{
 			try
 			{

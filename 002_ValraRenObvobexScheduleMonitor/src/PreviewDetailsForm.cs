@@ -120,7 +120,7 @@ namespace ValraRen.Obvobex.ScheduleMonitor
             }
         }
 
-        public bool PreFilterMessage(ref Message m)
+        public bool PreFilterMessage(ref System.Windows.Forms.Message m)
         {
             if (Visible)
             {

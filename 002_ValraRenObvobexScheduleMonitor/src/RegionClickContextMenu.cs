@@ -2,7 +2,7 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using ValraRen.Obvobex.Connection;
-using ValraRen.Obvobex.ScheduleMonitor.Menu;
+using static ValraRen.Obvobex.ScheduleMonitor.Menu;
 using ValraRen.Obvobex.ScheduleMonitor.DataModel.Specific;
 
 

@@ -4,7 +4,7 @@ using System.Linq;
 
 using System.Xml;
 
-using ValraRen.Obvobex.ScheduleMonitor.Menu;
+using static ValraRen.Obvobex.ScheduleMonitor.Menu;
 
 namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.Generic {
     public class DrawingContext : IXml {

@@ -168,8 +168,8 @@ namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.Generic {
                     ItemStartDate = Start.AddDays((DateTime.Today - Start.Date).Days);
                     break;
 
-                // For Daily, we consider dates in the year and hours in the day.
-                case ScheduleType.Daily:
+                // For Normal, we consider dates in the year and hours in the day.
+                case ScheduleType.Normal:
                 default:
                     FrameStartDate = DrawingContext.FrameStartDate;
                     FrameEndDate = DrawingContext.FrameEndDate;

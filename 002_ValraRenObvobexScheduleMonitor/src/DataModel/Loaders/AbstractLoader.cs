@@ -47,5 +47,13 @@ namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.Loaders
             }
             return _MonitoringDbName;
         }
+
+        /// <summary>
+        /// Only loaders that can be replayed from a trace file override this.
+        /// </summary>
+        public virtual System.Xml.XmlNode SaveToXml(System.Xml.XmlDocument Doc, System.Xml.XmlNode ParentNode)
+        {
+            throw new NotSupportedException();
+        }
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
-using ValraRen.Obvobex.ScheduleMonitor.DataModel.Generic.SsisKeys;
 using ValraRen.Obvobex.Connection;
 using ValraRen.Obvobex.ScheduleMonitor.DataModel.Generic;
 using ValraRen.Obvobex.ScheduleMonitor.DataModel.Specific;

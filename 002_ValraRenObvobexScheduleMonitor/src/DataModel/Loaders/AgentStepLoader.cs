@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using ValraRen.Obvobex.Connection;
 using System.Text.RegularExpressions;
 using ValraRen.Obvobex.ScheduleMonitor.DataModel.Generic;
-using ValraRen.Obvobex.ScheduleMonitor.DataModel.Generic.SsisKeys;
 using ValraRen.Obvobex.ScheduleMonitor.DataModel.Specific;
 
 namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.Loaders

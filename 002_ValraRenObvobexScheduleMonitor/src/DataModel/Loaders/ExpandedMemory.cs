@@ -30,7 +30,7 @@ namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.Loaders
         /// Returns the remembered expanded state for the key, and records it so later calls agree.
         /// A null key returns the default and is not stored.
         /// </summary>
-        public bool Add(AbstractKey Key, bool DefaultValue)
+        public bool Add(AbstractKey Key, bool DefaultValue = false)
         {
             if (Key == null) { return DefaultValue; }
             lock (_Memory)

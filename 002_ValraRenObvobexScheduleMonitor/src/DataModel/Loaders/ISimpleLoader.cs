@@ -1,5 +1,4 @@
 using ValraRen.Obvobex.ScheduleMonitor.DataModel.Generic;
-using ValraRen.Obvobex.ScheduleMonitor.DataModel.Loaders.SqlStatement;
 
 
 namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.Loaders

@@ -135,5 +135,10 @@ namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.Loaders
 
             return Queries;
         }
+
+        public System.Xml.XmlNode SaveToXml(System.Xml.XmlDocument Doc, System.Xml.XmlNode ParentNode)
+        {
+            throw new NotSupportedException();
+        }
     }
 }

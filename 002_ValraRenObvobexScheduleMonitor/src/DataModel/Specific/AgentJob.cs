@@ -2,7 +2,6 @@ using System;
 using System.Windows.Forms;
 using ValraRen.Obvobex.Connection;
 using ValraRen.Obvobex.ScheduleMonitor.DataModel.Loaders;
-using ValraRen.Obvobex.ScheduleMonitor.DataModel.Rows;
 
 
 namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.Specific

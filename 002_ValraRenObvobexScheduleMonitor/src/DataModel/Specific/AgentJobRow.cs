@@ -313,14 +313,14 @@ namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.Specific
                     if (AgentJob.CategoryName != PreviousCategory)
                     {
                         PreviousCategory = AgentJob.CategoryName;
-                        CategoryMenuItem = AddMenuAction(AgentJob.CategoryName, true, image: __AgentCategoryImage);
+                        CategoryMenuItem = AddMenuAction(AgentJob.CategoryName, true, null, null, __AgentCategoryImage);
                         AddMenuLabel("Agent Jobs", CategoryMenuItem);
                         AddMenuSeparator(CategoryMenuItem);
                     }
                     ///2) Add submenus for start / enable / disable item 
                     if (CategoryMenuItem.DropDownItems.Count < 100)
                     {
-                        var AgentJobMenuItem = AddMenuAction(AgentJob.JobName, true, image: AgentJob.IsEnabled ? __AgentJobEnabledImage :  __AgentJobDisabledImage, parent: CategoryMenuItem);
+                        var AgentJobMenuItem = AddMenuAction(AgentJob.JobName, true, null, CategoryMenuItem, AgentJob.IsEnabled ? __AgentJobEnabledImage :  __AgentJobDisabledImage);
                         AddMenuLabel(AgentJob.JobName, AgentJobMenuItem);
                         AddMenuSeparator(AgentJobMenuItem);
 

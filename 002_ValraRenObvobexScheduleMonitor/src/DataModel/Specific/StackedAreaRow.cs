@@ -6,7 +6,6 @@ using System.Drawing;
 using ValraRen.Obvobex.Connection;
 using ValraRen.Obvobex.ScheduleMonitor.DataModel.Generic;
 using ValraRen.Obvobex.ScheduleMonitor.DataModel.Loaders;
-using ValraRen.Obvobex.ScheduleMonitor.DataModel.Loaders.Generic;
 
 namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.Specific
 {

@@ -229,13 +229,13 @@ namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.Loaders.Attunity
                                 // A task that is not RUNNING is always an error. Otherwise the
                                 // worst table state decides: error, waiting, running, or success
                                 // when the state is completed or null.
-                                var RunStatus = TaskState != "RUNNING" ? DataModel.Generic.RunStatus.Error : TableState == "TABLE_ERROR" ? DataModel.Generic.RunStatus.Error : TableState == "TABLE_BEFORE_LOAD" ? DataModel.Generic.RunStatus.Waiting : TableState == "TABLE_FULL_LOAD" ? DataModel.Generic.RunStatus.Running : DataModel.Generic.RunStatus.Success;
+                                var RunStatus = TaskState != "RUNNING" ? DataModel.Generic.RunStatus.Failure : TableState == "TABLE_ERROR" ? DataModel.Generic.RunStatus.Failure : TableState == "TABLE_BEFORE_LOAD" ? DataModel.Generic.RunStatus.Pending : TableState == "TABLE_FULL_LOAD" ? DataModel.Generic.RunStatus.Running : DataModel.Generic.RunStatus.Success;
                                 // RowStatus is the lower of two ratings: one that treats a waiting
                                 // or errored table as success, and RunStatus. Since Math.Min
                                 // compares the enum's integer values, the result depends on the
                                 // declared order of RunStatus, and the header and task items keep
                                 // the lowest value seen.
-                                var RowStatus = (DataModel.Generic.RunStatus)Math.Min((int)(TaskState != "RUNNING" ? DataModel.Generic.RunStatus.Error : TableState == "TABLE_FULL_LOAD" ? DataModel.Generic.RunStatus.Running : DataModel.Generic.RunStatus.Success), (int)RunStatus);
+                                var RowStatus = (DataModel.Generic.RunStatus)Math.Min((int)(TaskState != "RUNNING" ? DataModel.Generic.RunStatus.Failure : TableState == "TABLE_FULL_LOAD" ? DataModel.Generic.RunStatus.Running : DataModel.Generic.RunStatus.Success), (int)RunStatus);
                                 // Rates are only computed when the interval exceeds 0.1 s. This
                                 // guards against dividing by zero on the first run, where
                                 // LastWatchDate falls back to WatchDate. Example: 300 deletes over
@@ -588,7 +588,7 @@ ORDER BY run.WatchDate, tbl.TaskName, tbl.TableName
                                         var WatchDateString = WatchDate.ToString("yyyy/MM/dd HH:mm:ss");
                                         // The table rating uses only the table state, so a table
                                         // in an unknown state counts as Success.
-                                        var RunStatus = TableState == "TABLE_ERROR" ? DataModel.Generic.RunStatus.Error : TableState == "TABLE_BEFORE_LOAD" ? DataModel.Generic.RunStatus.Waiting : TableState == "TABLE_FULL_LOAD" ? DataModel.Generic.RunStatus.Running : DataModel.Generic.RunStatus.Success;
+                                        var RunStatus = TableState == "TABLE_ERROR" ? DataModel.Generic.RunStatus.Failure : TableState == "TABLE_BEFORE_LOAD" ? DataModel.Generic.RunStatus.Pending : TableState == "TABLE_FULL_LOAD" ? DataModel.Generic.RunStatus.Running : DataModel.Generic.RunStatus.Success;
 
                                         // Create TableRow
                                         AttunityTableKey Key = new AttunityTableKey(TaskName, TableName);

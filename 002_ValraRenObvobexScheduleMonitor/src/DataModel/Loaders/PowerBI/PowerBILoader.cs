@@ -339,9 +339,9 @@ ORDER BY l.ExecutionId
                         RunStatus
                             status = statusName == "rsSuccess" ?
                                     DataModel.Generic.RunStatus.Success :
-                                    statusName == "rsInternalError" ? DataModel.Generic.RunStatus.Error :
-                                    statusName == "rsProcessingAborted" ? DataModel.Generic.RunStatus.Aborted :
-                                    DataModel.Generic.RunStatus.Unknown;
+                                    statusName == "rsInternalError" ? DataModel.Generic.RunStatus.Failure :
+                                    statusName == "rsProcessingAborted" ? DataModel.Generic.RunStatus.Canceled :
+                                    DataModel.Generic.RunStatus.Unkown;
 
                         // add header if necessary
                         PowerBICategoryKey
@@ -420,7 +420,7 @@ ORDER BY l.ExecutionId
                         // A failed refresh whose linked errors mention login, credentials or
                         // authentication is shown as ended unexpectedly instead of as a plain
                         // error.
-                        if (hasLogin && newItem.RunStatus == DataModel.Generic.RunStatus.Error)
+                        if (hasLogin && newItem.RunStatus == DataModel.Generic.RunStatus.Failure)
                         {
                             newItem.RunStatus = DataModel.Generic.RunStatus.EndedUnexpectedly;
                         }

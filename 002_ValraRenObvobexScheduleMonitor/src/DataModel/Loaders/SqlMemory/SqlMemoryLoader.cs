@@ -855,7 +855,7 @@ GROUP BY rqh.FlashDate
 
 				// Unlike ReadStackedArea, the legend scales are set once after all values are
 				// loaded.
-				stackedArea.SetLegendMaxValueFromDynamicValues();
+				stackedArea.SetLegendMaxValueFromDynamicValues(true);
 			}
 
 			return stackedArea;

@@ -4,7 +4,6 @@ using System.Data;
 using System.Drawing;
 using ValraRen.Obvobex.Connection;
 using ValraRen.Obvobex.ScheduleMonitor.DataModel.Generic;
-using ValraRen.Obvobex.ScheduleMonitor.Exceptions;
 
 namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.Loaders.Talend
 {

@@ -5,7 +5,6 @@ using ValraRen.Obvobex.ScheduleMonitor;
 using System;
 using System.Collections.Generic;
 using System.Threading;
-using ValraRen.Obvobex.ScheduleMonitor.DataModel.Data;
 
 namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.Loaders.Tesseract
 {
