@@ -4,9 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using System.Text;
 using System.Windows.Forms;
-using Microsoft.SqlServer.Management.SqlParser.Parser;
 using ValraRen.Obvobex.Connection;
 using ValraRen.Obvobex.ScheduleMonitor.DataModel.Generic;
 using ValraRen.Obvobex.ScheduleMonitor.DataModel.Loaders;
@@ -64,57 +62,6 @@ namespace ValraRen.Obvobex.ScheduleMonitor
         public RunningQueriesForm(DatabaseConnection DbConnection, DateTime StartDate, DateTime EndDate, RunningQueryGrouping Grouping) { throw new NotImplementedException(); }
     }
 
-    public class SqlColorizer
-    {
-        public class Token
-        {
-            public int Start;
-            public int End;
-            public Color Color;
-            public FontStyle FontStyle;
-        }
-
-        public IDictionary<int, Token> Parse(string Sql) { throw new NotImplementedException(); }
-    }
-}
-
-namespace ValraRen.Obvobex.ScheduleMonitor.Ast
-{
-    public abstract class AbstractStatement
-    {
-        public AbstractStatement Parent { get { throw new NotImplementedException(); } }
-        public IList<AbstractStatement> Children { get { throw new NotImplementedException(); } }
-        public AbstractStatement LastChild { get { throw new NotImplementedException(); } }
-        public T AddChild<T>(T Child) where T : AbstractStatement { throw new NotImplementedException(); }
-        public AbstractStatement PopLastChild() { throw new NotImplementedException(); }
-        public void AddChildToken(Tokens Token, string Word, bool ToUpper) { throw new NotImplementedException(); }
-        public void AddChildLineBreakKeyword(Tokens Token, string Word) { throw new NotImplementedException(); }
-        protected void NewLine(StringBuilder SB, int Depth) { throw new NotImplementedException(); }
-        protected void NewWhite(StringBuilder SB, int Depth) { throw new NotImplementedException(); }
-        public abstract void Print(StringBuilder SB, int Depth);
-    }
-
-    public class SelectUpdateClause : AbstractStatement { public override void Print(StringBuilder SB, int Depth) { throw new NotImplementedException(); } }
-    public class FromGroup : AbstractStatement { public override void Print(StringBuilder SB, int Depth) { throw new NotImplementedException(); } }
-    public class JoinGroup : AbstractStatement { public override void Print(StringBuilder SB, int Depth) { throw new NotImplementedException(); } }
-    public class JoinClause : AbstractStatement { public override void Print(StringBuilder SB, int Depth) { throw new NotImplementedException(); } }
-    public class WhereClause : AbstractStatement { public override void Print(StringBuilder SB, int Depth) { throw new NotImplementedException(); } }
-    public class HavingClause : AbstractStatement { public override void Print(StringBuilder SB, int Depth) { throw new NotImplementedException(); } }
-    public class GroupByClause : AbstractStatement { public override void Print(StringBuilder SB, int Depth) { throw new NotImplementedException(); } }
-    public class OrderByClause : AbstractStatement { public override void Print(StringBuilder SB, int Depth) { throw new NotImplementedException(); } }
-    public class ParenthesisGroup : AbstractStatement { public override void Print(StringBuilder SB, int Depth) { throw new NotImplementedException(); } }
-    public class Comma : AbstractStatement { public override void Print(StringBuilder SB, int Depth) { throw new NotImplementedException(); } }
-    public class Case : AbstractStatement { public override void Print(StringBuilder SB, int Depth) { throw new NotImplementedException(); } }
-    public class Comment : AbstractStatement
-    {
-        public Comment(string Text, bool OnOwnLine, bool IsEndOfLineComment) { throw new NotImplementedException(); }
-        public override void Print(StringBuilder SB, int Depth) { throw new NotImplementedException(); }
-    }
-    public class CompositeToken : AbstractStatement
-    {
-        public CompositeToken(params AbstractStatement[] Parts) { throw new NotImplementedException(); }
-        public override void Print(StringBuilder SB, int Depth) { throw new NotImplementedException(); }
-    }
 }
 
 namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.Loaders.MaintenancePlan
