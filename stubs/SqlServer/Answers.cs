@@ -29,6 +29,7 @@ namespace SqlServerStandIn
         public string File;
         public List<string> Fragments = new List<string>();
         public List<KeyValuePair<string, string>> Conditions = new List<KeyValuePair<string, string>>();
+        public string Database;
         public int ErrorNumber;
         public string ErrorMessage;
         public List<ResultSet> ResultSets = new List<ResultSet>();
@@ -38,9 +39,10 @@ namespace SqlServerStandIn
             return Regex.Replace(Text, @"\s+", " ").Trim().ToLowerInvariant();
         }
 
-        public bool Matches(string NormalizedBatch, IDictionary<string, object> Parameters)
+        public bool Matches(string NormalizedBatch, IDictionary<string, object> Parameters, string Database)
         {
             return Fragments.All(NormalizedBatch.Contains)
+                && (this.Database == null || string.Equals(this.Database, Database, StringComparison.OrdinalIgnoreCase))
                 && Conditions.All(c => Parameters.ContainsKey(c.Key) && string.Equals(Format(Parameters[c.Key]), c.Value, StringComparison.OrdinalIgnoreCase));
         }
 
@@ -52,7 +54,8 @@ namespace SqlServerStandIn
         }
 
         /// <summary>
-        /// Lines: "match: fragment", "param: @Name = value", "error: number message",
+        /// Lines: "match: fragment", "param: @Name = value", "database: name" (the login's database),
+        /// "error: number message",
         /// "columns: name type | name type …" (starts a result set), "row: value | value …".
         /// '#' starts a comment line; in values NULL is null and \n a line feed.
         /// </summary>
@@ -76,6 +79,9 @@ namespace SqlServerStandIn
                     case "param":
                         var Parts = Value.Split(new[] { '=' }, 2);
                         Answer.Conditions.Add(new KeyValuePair<string, string>(Parts[0].Trim().TrimStart('@').ToLowerInvariant(), Parts[1].Trim()));
+                        break;
+                    case "database":
+                        Answer.Database = Value;
                         break;
                     case "error":
                         var Space = Value.IndexOf(' ');
@@ -128,10 +134,12 @@ namespace SqlServerStandIn
         }
 
         /// <summary>
-        /// "2026-12-01 02:00:00", or relative to the day the stand-in started: "today-1 02:00:00".
+        /// "2026-12-01 02:00:00", relative to the day the stand-in started: "today-1 02:00:00", or
+        /// "now", the time the answers were read.
         /// </summary>
         private static DateTime ParseDate(string Value, DateTime Today)
         {
+            if (Value == "now") return new DateTime(DateTime.Now.Ticks / TimeSpan.TicksPerSecond * TimeSpan.TicksPerSecond);
             var Relative = Regex.Match(Value, @"^today([+-]\d+)?(?:\s+(.*))?$");
             if (!Relative.Success) return DateTime.Parse(Value, CultureInfo.InvariantCulture);
             var Day = Today.AddDays(Relative.Groups[1].Success ? int.Parse(Relative.Groups[1].Value) : 0);
@@ -151,10 +159,10 @@ namespace SqlServerStandIn
         /// <summary>
         /// The matching answer with the most fragments; null when none matches.
         /// </summary>
-        public Answer Find(string Batch, IDictionary<string, object> Parameters)
+        public Answer Find(string Batch, IDictionary<string, object> Parameters, string Database)
         {
             var Normalized = Answer.Normalize(Batch);
-            return _Answers.Where(a => a.Matches(Normalized, Parameters)).OrderByDescending(a => a.Fragments.Count).ThenByDescending(a => a.Conditions.Count).FirstOrDefault();
+            return _Answers.Where(a => a.Matches(Normalized, Parameters, Database)).OrderByDescending(a => a.Fragments.Count).ThenByDescending(a => a.Conditions.Count + (a.Database == null ? 0 : 1)).FirstOrDefault();
         }
     }
 }

@@ -72,8 +72,8 @@ namespace SqlServerStandIn
                         {
                             case PacketPrelogin: Send(Session, Prelogin()); break;
                             case PacketLogin: Send(Session, Login(Session, Message)); break;
-                            case PacketBatch: Send(Session, Answer(Batch(Message), new Dictionary<string, object>(), false)); break;
-                            case PacketRpc: Send(Session, Rpc(Message)); break;
+                            case PacketBatch: Send(Session, Answer(Session, Batch(Message), new Dictionary<string, object>(), false)); break;
+                            case PacketRpc: Send(Session, Rpc(Session, Message)); break;
                             case PacketAttention: Send(Session, Done(0xFD, DoneAttention, 0)); break;
                             default: throw new InvalidDataException("Unsupported packet type " + Type);
                         }
@@ -273,7 +273,7 @@ namespace SqlServerStandIn
         /// <summary>
         /// sp_executesql: its statement and parameters; a named procedure: its name and parameters.
         /// </summary>
-        private byte[] Rpc(byte[] Message)
+        private byte[] Rpc(Session Session, byte[] Message)
         {
             var Reader = new BinaryReader(new MemoryStream(Message));
             Reader.BaseStream.Position = SkipHeaders(Message);
@@ -296,7 +296,7 @@ namespace SqlServerStandIn
             }
             var Parameters = new Dictionary<string, object>();
             foreach (var Pair in Values) Parameters[Pair.Key] = Pair.Value;
-            return Answer(Text, Parameters, true);
+            return Answer(Session, Text, Parameters, true);
         }
 
         private static object ReadValue(BinaryReader Reader)
@@ -387,11 +387,11 @@ namespace SqlServerStandIn
             return Bytes.ToArray();
         }
 
-        private byte[] Answer(string Text, IDictionary<string, object> Parameters, bool Procedure)
+        private byte[] Answer(Session Session, string Text, IDictionary<string, object> Parameters, bool Procedure)
         {
             var Tokens = new MemoryStream();
             byte DoneType = Procedure ? (byte)0xFF : (byte)0xFD;
-            var Answer = _Answers.Find(Text, Parameters);
+            var Answer = _Answers.Find(Text, Parameters, Session.Database);
             if (Answer == null || Answer.ErrorMessage != null)
             {
                 if (Answer == null) Console.Error.WriteLine("No answer for: " + Text.Trim());
