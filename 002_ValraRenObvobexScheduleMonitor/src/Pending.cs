@@ -7,16 +7,6 @@ using ValraRen.Obvobex.Connection;
 using ValraRen.Obvobex.ScheduleMonitor.DataModel.Generic;
 using ValraRen.Obvobex.ScheduleMonitor.DataModel.Loaders;
 
-namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.Loaders.MaintenancePlan
-{
-    public class MaintenancePlanLogLoader : AbstractLoader
-    {
-        public MaintenancePlanLogLoader() : base(null) { throw new NotImplementedException(); }
-        public Row HeaderRow { get { throw new NotImplementedException(); } }
-        public override IDictionary<AbstractKey, Row> Load(DatabaseConnection DbConnection, ExpandedMemory ExpandedMemory, ExpectedTasks ExpectedTasks, DateTime StartDate, DateTime EndDate) { throw new NotImplementedException(); }
-    }
-}
-
 namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.Loaders.PlugInLoader
 {
     public class PlugInLoader : AbstractLoader
