@@ -10,19 +10,15 @@ namespace ValraRen.Obvobex.Tests
 {
     public class AgentTests
     {
-        private static LoadResult LoadAgent(string Database = "master")
+        private static LoadResult Load(string Database = "master")
         {
-            ProgramStartTests.NoFeatures();
-            CustomRegistry.IncludeAgent = true;
-            var Connection = StandInServer.Connection();
-            Connection.InitialCatalog = Database;
-            return LoadResult.Of(new BigLoader(null, false), Connection);
+            return LoadResult.OfFeatures(() => CustomRegistry.IncludeAgent = true, Database);
         }
 
         [Fact]
         public void JobsRunsAndStepsHangUnderTheirCategories()
         {
-            var Result = LoadAgent();
+            var Result = Load();
             var Etl = Result.Named("ETL");
             Assert.Equal(new[] { "ETL DAILY Load Sales", "ETL HOURLY Sync Stock" }, Etl.Children.Values.Select(r => r.Name));
             var LoadSales = (AgentJobRow)Result.Named("ETL DAILY Load Sales");
@@ -53,7 +49,7 @@ namespace ValraRen.Obvobex.Tests
         [Fact]
         public void NoAccessToMsdbAbortsAgentAndKeepsRefreshWorking()
         {
-            var Result = LoadAgent("NoAccess");
+            var Result = Load("NoAccess");
             Assert.Empty(Result.Rows);
             Assert.Equal(ExpectedTasks.Status.Aborted, Result.Tasks.GetStatus(TaskDefinition.AgentJobLoad));
         }

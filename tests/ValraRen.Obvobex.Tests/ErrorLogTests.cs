@@ -9,13 +9,9 @@ namespace ValraRen.Obvobex.Tests
 {
     public class ErrorLogTests
     {
-        private static LoadResult LoadErrorLogs(string Database = "master")
+        private static LoadResult Load(string Database = "master")
         {
-            ProgramStartTests.NoFeatures();
-            CustomRegistry.IncludeErrorLogs = true;
-            var Connection = StandInServer.Connection();
-            Connection.InitialCatalog = Database;
-            return LoadResult.Of(new BigLoader(null, false), Connection);
+            return LoadResult.OfFeatures(() => CustomRegistry.IncludeErrorLogs = true, Database);
         }
 
         private static RunStatus StatusUnder(LoadResult Result, string Category, string Text)
@@ -26,7 +22,7 @@ namespace ValraRen.Obvobex.Tests
         [Fact]
         public void LinesLandInTheirCategoryWithSeverityStatus()
         {
-            var Result = LoadErrorLogs();
+            var Result = Load();
             var Mssql = Result.Named("MSSQL");
             Assert.Equal(new[] { "Backup", "Lock", "Login", "Resource", "Unknown" }, Mssql.Children.Values.Select(r => r.Name).ToArray());
             Assert.Equal(RunStatus.Success, StatusUnder(Result, "Backup", "Database backed up"));
@@ -48,7 +44,7 @@ namespace ValraRen.Obvobex.Tests
         [Fact]
         public void NoAlwaysOnTraceFileGivesNoAlwaysOnRows()
         {
-            var Result = LoadErrorLogs("NoAlwaysOn");
+            var Result = Load("NoAlwaysOn");
             Assert.DoesNotContain(Result.All(), r => r.Name.StartsWith("Always On"));
             Assert.NotEmpty(Result.Named("MSSQL").Children);
             Assert.Equal(ExpectedTasks.Status.Done, Result.Tasks.GetStatus(TaskDefinition.ErrorLogLoad));

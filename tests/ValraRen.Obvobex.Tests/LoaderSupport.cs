@@ -16,6 +16,18 @@ namespace ValraRen.Obvobex.Tests
         public IDictionary<AbstractKey, Row> Rows;
         public ExpectedTasks Tasks = new ExpectedTasks();
 
+        /// <summary>
+        /// BigLoader with only the features that Switch turns on, for a login on Database.
+        /// </summary>
+        public static LoadResult OfFeatures(Action Switch, string Database = "master")
+        {
+            ProgramStartTests.NoFeatures();
+            Switch();
+            var Connection = StandInServer.Connection();
+            Connection.InitialCatalog = Database;
+            return Of(new BigLoader(null, false), Connection);
+        }
+
         public static LoadResult Of(ILoader Loader, DatabaseConnection Connection = null)
         {
             var Result = new LoadResult();

@@ -12,11 +12,7 @@ namespace ValraRen.Obvobex.Tests
     {
         private static LoadResult Load(string Database = "master")
         {
-            ProgramStartTests.NoFeatures();
-            CustomRegistry.IncludeMaintenancePlanLog = true;
-            var Connection = StandInServer.Connection();
-            Connection.InitialCatalog = Database;
-            return LoadResult.Of(new BigLoader(null, false), Connection);
+            return LoadResult.OfFeatures(() => CustomRegistry.IncludeMaintenancePlanLog = true, Database);
         }
 
         [Fact]

@@ -19,15 +19,6 @@ namespace ValraRen.Obvobex.Tests
             public override IDictionary<AbstractKey, Row> Load(DatabaseConnection DbConnection, ExpandedMemory ExpandedMemory, ExpectedTasks ExpectedTasks, DateTime StartDate, DateTime EndDate) { throw new NotSupportedException(); }
         }
 
-        private static LoadResult Load(Action Switch, string Database = "master")
-        {
-            ProgramStartTests.NoFeatures();
-            Switch();
-            var Connection = StandInServer.Connection();
-            Connection.InitialCatalog = Database;
-            return LoadResult.Of(new BigLoader(null, false), Connection);
-        }
-
         [Fact]
         public void MonitoringDatabaseIsTheOneWithTheProperty()
         {
@@ -37,7 +28,7 @@ namespace ValraRen.Obvobex.Tests
         [Fact]
         public void DiskRowsPerDriveAndFileWithTheirSizes()
         {
-            var Result = Load(() => CustomRegistry.IncludeDiskUsage = true);
+            var Result = LoadResult.OfFeatures(() => CustomRegistry.IncludeDiskUsage = true);
             Assert.Equal(new[] { "D:", "L:" }, Result.Named("By Drive").Children.Values.Select(r => r.Name).ToArray());
             var SalesData = Result.All().Single(r => r.Name == "Sales" && r.Parent?.Name == "DATA" && r.Parent.Parent?.Name == "Sales");
             var First = (DiskUsageItem)SalesData.Items.Values.OrderBy(i => i.Start).First();
@@ -49,7 +40,7 @@ namespace ValraRen.Obvobex.Tests
         [Fact]
         public void MemoryAndCpuChartsHoldTheirSeries()
         {
-            var Result = Load(() => CustomRegistry.IncludeSqlMemory = true);
+            var Result = LoadResult.OfFeatures(() => CustomRegistry.IncludeSqlMemory = true);
             Func<string, StackedAreaItem> AtFirstSnapshot = Name => (StackedAreaItem)Result.Named(Name).Items.Values.OrderBy(i => i.Start).First();
             Assert.Equal(72.0, AtFirstSnapshot("Memory").Values["Memory Usage %"]);
             var Cpu = AtFirstSnapshot("CPU Usage").Values;
@@ -63,7 +54,7 @@ namespace ValraRen.Obvobex.Tests
         [Fact]
         public void IoRowsPerFileWithReadsAndWrites()
         {
-            var Result = Load(() => CustomRegistry.IncludeIo = true);
+            var Result = LoadResult.OfFeatures(() => CustomRegistry.IncludeIo = true);
             var SalesRows = Result.All().Single(r => r.Name == "Sales" && r.Parent?.Name == "ROWS");
             var First = (IoItem)SalesRows.Items.Values.OrderBy(i => i.Start).First();
             Assert.Equal(2400, First.ReadInMB);
@@ -74,7 +65,7 @@ namespace ValraRen.Obvobex.Tests
         [Fact]
         public void MissingDiskTableAbortsDiskUsageAndKeepsRefreshWorking()
         {
-            var Result = Load(() => CustomRegistry.IncludeDiskUsage = true, "NoDiskUsage");
+            var Result = LoadResult.OfFeatures(() => CustomRegistry.IncludeDiskUsage = true, "NoDiskUsage");
             Assert.Empty(Result.Rows);
             Assert.Equal(ExpectedTasks.Status.Aborted, Result.Tasks.GetStatus(TaskDefinition.DiskUsageLoad));
         }
