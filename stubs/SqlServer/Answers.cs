@@ -162,7 +162,7 @@ namespace SqlServerStandIn
         public Answer Find(string Batch, IDictionary<string, object> Parameters, string Database)
         {
             var Normalized = Answer.Normalize(Batch);
-            return _Answers.Where(a => a.Matches(Normalized, Parameters, Database)).OrderByDescending(a => a.Fragments.Count).ThenByDescending(a => a.Conditions.Count + (a.Database == null ? 0 : 1)).FirstOrDefault();
+            return _Answers.Where(a => a.Matches(Normalized, Parameters, Database)).OrderByDescending(a => a.Fragments.Count).ThenByDescending(a => a.Conditions.Count + (a.Database == null ? 0 : 1)).ThenByDescending(a => a.Fragments.Sum(f => f.Length)).FirstOrDefault();
         }
     }
 }

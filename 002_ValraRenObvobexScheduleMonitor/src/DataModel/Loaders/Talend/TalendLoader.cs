@@ -235,7 +235,7 @@ ORDER BY teh.[projectname], teh.[talendjobname]
 								}
 
 								if (!RowJob.Items.TryGetValue(TaskStartDateString, out var JobItem))
-									JobItem = CreateItem(RowJob, Cpt, new List<Item> { HeaderItem, ProjectItem }, BasicStatus, ContextName, ContextValues, DetailedStatus, ExecutionServerName, ExecutionServerVersion, ExitCode, ExpectedTriggeringDate, JobExecutionLogs, TalendJobName, ServerJobEndDate, ServerJobStartDate, TalendJobName, TalendJobVersion, TaskDescription, TaskEndDate, TaskErrorStackTrace, TaskLabel, TaskStartDate, VirtualServerName, TaskStartDateString);
+									JobItem = CreateItem(RowJob, Cpt, new List<Item> { HeaderItem, ProjectItem }, BasicStatus, ContextName, ContextValues, DetailedStatus, ExecutionServerName, ExecutionServerVersion, ExitCode, ExpectedTriggeringDate, JobExecutionLogs, ProjectName, ServerJobEndDate, ServerJobStartDate, TalendJobName, TalendJobVersion, TaskDescription, TaskEndDate, TaskErrorStackTrace, TaskLabel, TaskStartDate, VirtualServerName, TaskStartDateString);
 
 								++Cpt;
 							}
