@@ -175,6 +175,20 @@ namespace ValraRen.Obvobex.ScheduleMonitor
 				this.NovitchokToolStripMenuItem.Checked = CustomRegistry.IncludeNovitchok;
                 this.TalendToolStripMenuItem.Checked = CustomRegistry.IncludeTalend;
 
+				// One item per plug-in, ticked from its own switch.
+				foreach (var PlugIn in DataModel.PlugIn.PlugIns.PlugInsByName.Values)
+				{
+					var PlugInName = PlugIn.Definition.Name;
+					var Item = new ToolStripMenuItem(PlugInName, DataModel.Loaders.PlugInLoader.PlugInLoader.GetIcon(PlugIn)) { CheckOnClick = true, Checked = CustomRegistry.GetIncludePlugIn(PlugInName) };
+					Item.Click += (s, a) =>
+					{
+						if (!this._Ready) { return; }
+						CustomRegistry.SetIncludePlugIn(PlugInName, Item.Checked);
+						this.RefreshToolStripButton.BackColor = this._NeedToRefreshColor;
+					};
+					this.FeaturesToolStripDropDownButton.DropDownItems.Add(Item);
+				}
+
 				// This is set before the two calls below; they return at once while _Ready is
 				// false.
 				this._Ready = true;

@@ -17,6 +17,8 @@ namespace ValraRen.Obvobex.Tests
             CustomRegistry.IncludeAgent = CustomRegistry.IncludeSsisPackage = CustomRegistry.IncludeSsisTasks = CustomRegistry.IncludeErrorLogs = false;
             CustomRegistry.IncludeDiskUsage = CustomRegistry.IncludeSqlMemory = CustomRegistry.IncludeIo = CustomRegistry.IncludeMaintenancePlanLog = false;
             CustomRegistry.IncludeAttunity = CustomRegistry.IncludePowerBI = CustomRegistry.IncludeTesseract = CustomRegistry.IncludeNovitchok = CustomRegistry.IncludeTalend = false;
+            CustomRegistry.SetIncludePlugIn("Backups", false);
+            CustomRegistry.SetIncludePlugIn("Strict Backups", false);
         }
 
         private static ScheduleControl ScheduleOf(MonitorControl Monitor)
