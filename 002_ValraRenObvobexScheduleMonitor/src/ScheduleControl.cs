@@ -259,6 +259,14 @@ namespace ValraRen.Obvobex.ScheduleMonitor
                 _ExpandedMemory = Memory;
                 _Rows = Rows ?? new Dictionary<AbstractKey, Row>();
                 _DrawingContext.PaintingCache.Clear();
+                // A view of one instant (the running queries at a time cursor) shows the span of
+                // what it loaded, with a minute on either side.
+                if (_DrawingContext.FrameTotalSeconds < 1)
+                {
+                    var Items = _Rows.Values.SelectMany(r => r.Items.Values).ToList();
+                    var At = _DrawingContext.FrameStartDate;
+                    UpdateStartDateEndDate((Items.Count > 0 ? Items.Min(i => i.Start) : At).AddMinutes(-1), (Items.Count > 0 ? Items.Max(i => i.End) : At).AddMinutes(1));
+                }
                 if (Paint)
                     Repaint();
                 Tasks.SetStatus(TaskDefinition.RefreshDisplay, ExpectedTasks.Status.Done);
