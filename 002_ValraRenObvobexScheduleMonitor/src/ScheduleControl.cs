@@ -678,7 +678,8 @@ namespace ValraRen.Obvobex.ScheduleMonitor
 
             if (FileName.EndsWith(".zip", StringComparison.OrdinalIgnoreCase))
             {
-                using (var Archive = ZipFile.Open(FileName, ZipArchiveMode.Create, null))
+                // Each trace overwrites the file: the loader holds the whole history.
+                using (var Archive = new ZipArchive(File.Create(FileName), ZipArchiveMode.Create))
                 using (var Stream = Archive.CreateEntry("trace.xml").Open())
                     Doc.Save(Stream);
             }
