@@ -71,10 +71,7 @@ namespace ValraRen.Obvobex.Connection
         {
             using (IDbCommand Command = CreateCommand(Connection, Query, Timeout))
             {
-                object Value = Command.ExecuteScalar();
-                if (typeof(T) == typeof(object))
-                    return (T)Value;
-                return ConvertTo<T>(Value);
+                return ConvertTo<T>(Command.ExecuteScalar());
             }
         }
 
