@@ -63,6 +63,9 @@ namespace ValraRen.Obvobex.ScheduleMonitor
                 // RichTextBox, which holds line breaks as a single "\n".
                 var FormattedQuery = Query.SqlQuery.Replace("\r", "");
 
+                // Mono drops selection colours and fonts set before a box has its handle: create both.
+                _ = this.RawQueryTextBox.Handle;
+                _ = this.QueryStatementTextBox.Handle;
                 this.RawQueryTextBox.Font = new Font( "Consolas", 8.25F, FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)));
                 this.RawQueryTextBox.Text = FormattedQuery;
                 // Reset the whole text to the form colour and base font before colouring tokens.

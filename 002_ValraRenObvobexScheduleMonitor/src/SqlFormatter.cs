@@ -174,10 +174,14 @@ namespace ValraRen.Obvobex.ScheduleMonitor
                         break;
 
                     case Tokens.TOKEN_INTO:
-                        // INTO right after INSERT adds no line break and is not printed at all.
+                        // INTO right after INSERT adds no line break and stays on the INSERT line.
                         if (lPreviousToken != Tokens.TOKEN_INSERT)
                         {
                             lCurrentStatement.AddChild(new LineBreakKeyword(new Token(lToken, lCurrentWord, true)));
+                        }
+                        else
+                        {
+                            lCurrentStatement.AddChildToken(lToken, lCurrentWord, true);
                         }
                         break;
 
@@ -312,9 +316,12 @@ namespace ValraRen.Obvobex.ScheduleMonitor
                     throw new Exception("Internal parsing error");
                 }
 
-                // Whitespace and comments are kept here too, so a space between GROUP and BY
-                // prevents the merge.
-                lPreviousToken = lToken;
+                // Whitespace is not kept here, so a space between GROUP and BY still lets them
+                // merge; comments are kept.
+                if (lToken != Tokens.LEX_WHITE)
+                {
+                    lPreviousToken = lToken;
+                }
 
             } while (lToken != Tokens.EOF);
 

@@ -40,6 +40,7 @@ namespace Microsoft.SqlServer.Management.SqlParser.Parser
         private IList<TSqlParserToken> _Tokens = new List<TSqlParserToken>();
         private int _Index;
         private string _Source = string.Empty;
+        private static readonly string[] _TwoCharacterOperators = { ">=", "<=", "<>", "!=" };
 
         public Scanner(ParseOptions Options)
         {
@@ -71,6 +72,9 @@ namespace Microsoft.SqlServer.Management.SqlParser.Parser
             TSqlParserToken Token = _Tokens[_Index++];
             Start = Token.Offset;
             End = Start + Token.Text.Length - 1;
+            // ScriptDom gives a two-character comparison operator as two tokens; it is one here.
+            if (_Index < _Tokens.Count && Array.IndexOf(_TwoCharacterOperators, Token.Text + _Tokens[_Index].Text) >= 0)
+                End += _Tokens[_Index++].Text.Length;
             State = End + 1;
             StartsLine = Start == 0 || _Source[Start - 1] == '\n';
             IncompleteComment = Token.TokenType == TSqlTokenType.MultilineComment && !Token.Text.EndsWith("*/");

@@ -27,6 +27,25 @@ namespace ValraRen.Obvobex.Tests
         }
 
         [Fact]
+        public void GroupByOrderByAndInsertIntoKeepTheirLines()
+        {
+            var Formatted = new SqlFormatter().Format("INSERT INTO dbo.T SELECT c.Region, COUNT(*) FROM dbo.S s WHERE s.Amount > 100 GROUP BY c.Region ORDER BY c.Region");
+            Assert.Equal(string.Join("\n",
+                "INSERT INTO dbo.T",
+                "SELECT",
+                "    c.Region,",
+                "    COUNT (*)",
+                "FROM",
+                "    dbo.S s",
+                "WHERE",
+                "    s.Amount > 100",
+                "GROUP BY",
+                "    c.Region",
+                "ORDER BY",
+                "    c.Region"), Formatted);
+        }
+
+        [Fact]
         public void CommentEndsItsLineAndSubqueryIsIndented()
         {
             var Formatted = new SqlFormatter().Format("SELECT a -- first\n, b FROM (SELECT b FROM T) x");

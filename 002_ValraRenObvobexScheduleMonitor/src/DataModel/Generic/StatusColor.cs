@@ -32,8 +32,6 @@ namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.Generic {
                     return Colors.Brown;
                 case RunStatus.Completed:
                     return Colors.Chocolate;
-                case RunStatus.Unkown:
-                    return Colors.DarkGray;
                 default:
                     return Colors.Black;
             }

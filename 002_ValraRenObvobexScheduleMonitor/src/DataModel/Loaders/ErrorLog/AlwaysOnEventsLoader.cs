@@ -110,11 +110,11 @@ SELECT
 FROM sys.fn_xe_file_target_read_file(@TraceFile, null, null, null)
 WHERE DATEADD(HOUR, @utc_adjustment, CONVERT(XML, event_data).value('(event/@timestamp)[1]', 'datetime')) BETWEEN @StartDate AND @EndDate
 ";
-                            Helper.AddParameter(Command, "@TraceFile", TraceFile);
+                            AddParameter(Command, "@TraceFile", TraceFile);
                             // Dates are sent as text in year-first form so the server reads them
                             // the same whatever the client culture.
-                            Helper.AddParameter(Command, "@StartDate", _StartDate.ToString("yyyy/MM/dd HH:mm:ss"));
-                            Helper.AddParameter(Command, "@EndDate", _EndDate.ToString("yyyy/MM/dd HH:mm:ss"));
+                            AddParameter(Command, "@StartDate", _StartDate.ToString("yyyy/MM/dd HH:mm:ss"));
+                            AddParameter(Command, "@EndDate", _EndDate.ToString("yyyy/MM/dd HH:mm:ss"));
 
                             using (var Reader = Command.ExecuteReader())
                             {
@@ -306,6 +306,14 @@ FROM OneTraceFile
         private void LoadDico(System.Data.IDbConnection Connection, string DicoName, string DicoQuery)
         {
             _AgDico.Add(DicoName, Helper.ExecuteDictionary<string, string>(Connection, DicoQuery, 0));
+        }
+
+        private static void AddParameter(System.Data.IDbCommand Command, string Name, object Value)
+        {
+            var Parameter = Command.CreateParameter();
+            Parameter.ParameterName = Name;
+            Parameter.Value = Value;
+            Command.Parameters.Add(Parameter);
         }
 
         #endregion

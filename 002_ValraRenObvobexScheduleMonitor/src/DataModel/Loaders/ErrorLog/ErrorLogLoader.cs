@@ -117,10 +117,10 @@ namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.Loaders.ErrorLog
                         // The trailing arguments are two search strings, unused here, then the
                         // time range and ascending order.
                         Command.CommandText = "EXEC master.dbo.xp_readerrorlog @FileId, @LogFileType, NULL, NULL, @StartDate, @EndDate, N'asc'";
-                        Helper.AddParameter(Command, "@FileId", _FileId);
-                        Helper.AddParameter(Command, "@LogFileType", (int)_LogFileType);
-                        Helper.AddParameter(Command, "@StartDate", _StartDate.ToString("yyyy/MM/dd HH:mm:ss"));
-                        Helper.AddParameter(Command, "@EndDate", _EndDate.ToString("yyyy/MM/dd HH:mm:ss"));
+                        AddParameter(Command, "@FileId", _FileId);
+                        AddParameter(Command, "@LogFileType", (int)_LogFileType);
+                        AddParameter(Command, "@StartDate", _StartDate.ToString("yyyy/MM/dd HH:mm:ss"));
+                        AddParameter(Command, "@EndDate", _EndDate.ToString("yyyy/MM/dd HH:mm:ss"));
 
                         using (var Reader = Command.ExecuteReader())
                         {
@@ -288,6 +288,13 @@ namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.Loaders.ErrorLog
             }
         }
 
+        private static void AddParameter(System.Data.IDbCommand Command, string Name, object Value)
+        {
+            var Parameter = Command.CreateParameter();
+            Parameter.ParameterName = Name;
+            Parameter.Value = Value;
+            Command.Parameters.Add(Parameter);
+        }
         #endregion
 
         #region Static members
