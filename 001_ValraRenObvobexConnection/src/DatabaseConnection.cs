@@ -198,8 +198,7 @@ namespace ValraRen.Obvobex.Connection
 
         public string GetConnectionString(bool HidePassword, string DatabaseName = null) {
             StringBuilder ConstructString = new StringBuilder();
-            // Each keyword is appended only when its value is non-empty, except Connection
-            // Timeout, which is always written.
+            // Each keyword is appended only when its value is set.
             if (DataSource != null && DataSource != "")
                 ConstructString.AppendFormat("Data Source={0};", DataSource);
             // An explicit DatabaseName overrides InitialCatalog for this string only; the stored
@@ -217,8 +216,9 @@ namespace ValraRen.Obvobex.Connection
                 ConstructString.AppendFormat("Password={0};", HidePassword ? "<hidden>" : Password);
             if (ApplicationName != null && ApplicationName != "")
                 ConstructString.AppendFormat("Application Name={0};", ApplicationName);
-            // A timeout of 0 is written as-is; for SqlClient that means wait indefinitely.
-            ConstructString.AppendFormat("Connection Timeout={0};", ConnectionTimeoutInSecond);
+            // A timeout of 0 (not set) is left out, so SqlClient uses its own default.
+            if (ConnectionTimeoutInSecond > 0)
+                ConstructString.AppendFormat("Connection Timeout={0};", ConnectionTimeoutInSecond);
             return ConstructString.ToString();
         }
 
@@ -435,12 +435,24 @@ namespace ValraRen.Obvobex.Connection
         }
 
         public IList<string> ExecuteReaderAsStringList(string Query, int Timeout = 0) {
+            List<string> Result = new List<string>();
             // This opens a new connection on InitialCatalog for each call and disposes it once all
-            // rows are read. Only the first column of each row is kept; a DBNull value becomes an
-            // empty string.
+            // rows are read.
             using(IDbConnection Conn = GetConnection()) {
-                return Conn.ExecuteList<string>(Query, Timeout);
+                using(IDbCommand Cmd = Conn.CreateCommand()) {
+                    Cmd.CommandText = Query;
+                    // A Timeout of 0 lets the command run without a time limit.
+                    Cmd.CommandTimeout = Timeout;
+                    using(IDataReader Rdr = Cmd.ExecuteReader()) {
+                        while(Rdr.Read()) {
+                            // Only the first column of each row is kept; a DBNull value becomes an
+                            // empty string.
+                            Result.Add(Rdr[0].ToString());
+                        }
+                    }
+                }
             }
+            return Result;
         }
     }
 }

@@ -25,11 +25,13 @@ namespace ValraRen.Obvobex.Tests
         }
 
         [Fact]
-        public void ConnectionStringHidesPasswordAndTakesDatabaseOverride()
+        public void ConnectionStringHidesPasswordTakesDatabaseOverrideAndSetTimeout()
         {
+            // A new connection has no timeout set, so SqlClient's default applies.
             var Connection = NewConnection("Test", 1);
-            Assert.Equal("Data Source=127.0.0.1,1433;Initial Catalog=master;User Id=sa;Password=<hidden>;Application Name=Obvobex;Connection Timeout=0;", Connection.GetConnectionString(true));
-            Assert.Equal("Data Source=127.0.0.1,1433;Initial Catalog=msdb;User Id=sa;Password=secret;Application Name=Obvobex;Connection Timeout=0;", Connection.GetConnectionString(false, "msdb"));
+            Assert.Equal("Data Source=127.0.0.1,1433;Initial Catalog=master;User Id=sa;Password=<hidden>;Application Name=Obvobex;", Connection.GetConnectionString(true));
+            Connection.ConnectionTimeoutInSecond = 5;
+            Assert.Equal("Data Source=127.0.0.1,1433;Initial Catalog=msdb;User Id=sa;Password=secret;Application Name=Obvobex;Connection Timeout=5;", Connection.GetConnectionString(false, "msdb"));
         }
 
         [Fact]
