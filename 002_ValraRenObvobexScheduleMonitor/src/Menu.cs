@@ -349,10 +349,10 @@ namespace ValraRen.Obvobex.ScheduleMonitor
 				CustomRegistry.IncludeSsisPackage = this.SsisPackageToolStripMenuItem.Checked;
 				this.RefreshToolStripButton.BackColor = this._NeedToRefreshColor;
 				// SSIS Tasks depends on SSIS Packages. Unchecking packages disables tasks and
-				// clears their check.
+				// clears their check and setting.
 				this.SsisTaskToolStripMenuItem.Enabled = this.SsisPackageToolStripMenuItem.Checked;
 				if (!this.SsisPackageToolStripMenuItem.Checked)
-				{ this.SsisTaskToolStripMenuItem.Checked = false; }
+				{ this.SsisTaskToolStripMenuItem.Checked = CustomRegistry.IncludeSsisTasks = false; }
 			}
 			catch (Exception) { }
 		}

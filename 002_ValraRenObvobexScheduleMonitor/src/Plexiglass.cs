@@ -104,7 +104,7 @@ namespace ValraRen.Obvobex.ScheduleMonitor
 			if (this.Visible && m.Msg == 522 && Form.ActiveForm == _ParentForm)
 			{
 				// WM_MOUSEWHEEL
-				int move = GetWheelDeltaWParam((int)m.WParam);
+				int move = GetWheelDeltaWParam((int)(long)m.WParam);
 				this.OnMouseWheel(new MouseEventArgs(MouseButtons.None, 0, 0, 0, move));
 				return true;
 			}

@@ -45,6 +45,9 @@ namespace ValraRen.Obvobex.Tests
             var Result = LoadResult.OfFeatures(() => CustomRegistry.IncludePowerBI = true);
             var Dashboard = Result.Named("Sales Dashboard");
             Assert.Equal(18, Dashboard.Items.Count);
+            // Each row's clone of a refresh keeps who ran it and where.
+            Assert.Contains("UserName:       DOMAIN\\pbi_refresh", Dashboard.Items.Values.First().DetailsLeft);
+            Assert.Contains("ServerName:     PBIRS", Dashboard.Items.Values.First().DetailsLeft);
             // The failed refresh's subscription errors mention a login.
             Assert.Equal(RunStatus.EndedUnexpectedly, At(Dashboard, DateTime.Today.AddHours(6)));
             Assert.Equal(RunStatus.Canceled, At(Result.Named("Ledger Report"), DateTime.Today.AddHours(-2)));

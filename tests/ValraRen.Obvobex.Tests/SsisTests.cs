@@ -35,6 +35,8 @@ namespace ValraRen.Obvobex.Tests
             var DataFlow = Result.Named("Load Sales Data Flow").Items.Values.OrderBy(i => i.Start).ToList();
             Assert.Equal(new[] { RunStatus.Warning, RunStatus.Failure }, DataFlow.Select(i => i.RunStatus).ToArray());
             Assert.Equal(DateTime.Today.AddDays(-1).AddHours(2).AddMinutes(39).AddSeconds(40), DataFlow[0].End);
+            // Today's run has no post-execute event: the task ends with its failed package.
+            Assert.Equal(DateTime.Today.AddHours(2).AddMinutes(19).AddSeconds(50), DataFlow[1].End);
             Assert.Equal(ExpectedTasks.Status.Done, Result.Tasks.GetStatus(TaskDefinition.SsisTaskExecutionLoad));
         }
 

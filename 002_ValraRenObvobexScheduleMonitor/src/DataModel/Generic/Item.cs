@@ -309,8 +309,6 @@ namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.Generic {
         #region Clone
         /// <summary>
         /// Shallow copy: the Messages list and DbConnection are shared with the original.
-        /// ScheduleColorOverride, UserName and ServerName are not copied, so the clone uses its
-        /// status colour.
         /// </summary>
         public virtual Item Clone(Row NewParent) {
             return new Item() {
@@ -328,6 +326,9 @@ namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.Generic {
                 Row = NewParent,
                 RunStatus = RunStatus,
                 Id = Id,
+                UserName = UserName,
+                ServerName = ServerName,
+                ScheduleColorOverride = ScheduleColorOverride,
             };
         }
         #endregion

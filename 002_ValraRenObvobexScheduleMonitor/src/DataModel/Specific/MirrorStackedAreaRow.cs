@@ -34,14 +34,14 @@ namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.Specific
                 {
                     int stepInPixels = 20;
                     // Ticks every 20 px over the upper half, one extra so the centre line carries
-                    // the minimum; e.g. height 200 gives 6 ticks at Y 100, 80 ... 0.
+                    // the minimum; e.g. height 200 gives 6 ticks at Y 100, 80 ... 0 (the maximum).
                     int TippingStep = DisplayHeight / (2 * stepInPixels) + 1;
                     _TicksOverWater = new Dictionary<double, int>(Math.Max(1, TippingStep));
                     if (DisplayHeight > stepInPixels && LegendOverWater != null && LegendOverWater.MinValue < LegendOverWater.MaxValue)
                     {
                         for (int i = 0; i < TippingStep; i++)
                         {
-                            double d = LegendOverWater.MinValue + i * (LegendOverWater.MaxValue - LegendOverWater.MinValue) / TippingStep;
+                            double d = LegendOverWater.MinValue + i * (LegendOverWater.MaxValue - LegendOverWater.MinValue) / Math.Max(1, TippingStep - 1);
                             // Equal tick values can come from rounding over a tiny range;
                             // duplicates are skipped instead of throwing.
                             if (!_TicksOverWater.ContainsKey(d))

@@ -149,10 +149,10 @@ ORDER BY 1, 2
                                 var ReadInMBBySecondLog = FileType == "LOG" && DurationInSeconds > 0 ? ReadInMB / DurationInSeconds : 0D;
                                 var WriteInMBBySecondRows = FileType == "ROWS" && DurationInSeconds > 0 ? WriteInMB / DurationInSeconds : 0D;
                                 var WriteInMBBySecondLog = FileType == "LOG" && DurationInSeconds > 0 ? WriteInMB / DurationInSeconds : 0D;
-                                // Integer division on Int64 truncates: 1999 ms over 1000 reads
-                                // gives 1 ms, not 1.999. With no reads the average is 0.
-                                var AvgReadStallInMs = ReadNumber > 0 ? ReadStallInMs / ReadNumber : 0;
-                                var AvgWriteStallInMs = WriteNumber > 0 ? WriteStallInMs / WriteNumber : 0;
+                                // Computed as a double, as IoItem does, so 1999 ms over 1000 reads
+                                // gives 1.999 ms. With no reads the average is 0.
+                                var AvgReadStallInMs = ReadNumber > 0 ? (Double)ReadStallInMs / ReadNumber : 0;
+                                var AvgWriteStallInMs = WriteNumber > 0 ? (Double)WriteStallInMs / WriteNumber : 0;
 
                                 //
                                 // Lecture globale serveur

@@ -91,6 +91,9 @@ namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.Loaders.PlugInLoader
 				Name = Name,
 				RowType = Key.RowType,
 				Expanded = _ExpandedMemory.Add(Key, false),
+				// With HeaderItems, the header row shows the items of the rows below it: a row paints
+				// only its children's own items, so each row in between passes its children's on.
+				PaintSubItems = _PlugIn.Definition.HeaderItems,
 				IconImage = _Icon
 			};
 		}
@@ -120,8 +123,6 @@ namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.Loaders.PlugInLoader
 					}
 
 					var Header = NewRow(new PlugInHeaderKey(_PlugIn), _PlugIn.Definition.Name);
-					// With HeaderItems, the header row shows the items of the rows below it.
-					Header.PaintSubItems = _PlugIn.Definition.HeaderItems;
 					var RowsById = new Dictionary<string, Row>();
 					var ParentIds = new Dictionary<Row, string>();
 					var Cpt = 0;

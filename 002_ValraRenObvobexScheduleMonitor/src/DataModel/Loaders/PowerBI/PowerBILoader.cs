@@ -678,7 +678,7 @@ ORDER BY l.ExecutionId
                     Parent = ParentRow,
                     ParentKey = ParentRow.Key,
                     Enabled = true,
-                    Legend = new Legend("RowName", IncludeDecimals, UnitName, 0, 0),
+                    Legend = new Legend(RowName, IncludeDecimals, UnitName, 0, 0),
                 };
             // Height is scaled from the row's default display height.
             row.DisplayHeight *= HeightFactor;

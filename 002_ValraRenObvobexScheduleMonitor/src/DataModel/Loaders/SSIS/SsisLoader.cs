@@ -620,29 +620,6 @@ DROP TABLE {0}
                                 }
                             }
                             
-                        // Second pass. Once the owning package run has stopped, a task item still
-                        // marked Running, or one ending after the package, takes the package's
-                        // status and end time. Without this, such tasks would keep End = loadDate
-                        // and look endless. It reads _PkgExecutionsById, which the
-                        // package-executions thread fills at the same time, so a run that thread
-                        // has not added yet is skipped.
-                        foreach (KeyValuePair<long, IDictionary<string, Item>> operation in _TaskExecutionsById)
-                        {
-                            long operationId = operation.Key;
-                            foreach (KeyValuePair<string, Item> tasks in operation.Value)
-                            {
-                                Item item = tasks.Value;
-                                Item packageItem;
-                                if (_PkgExecutionsById.TryGetValue(operationId, out packageItem))
-                                    if (packageItem.RunStatus != RunStatus.Running)
-                                        if (item.RunStatus == RunStatus.Running || item.End > packageItem.End)
-                                        {
-                                            item.RunStatus = packageItem.RunStatus;
-                                            item.End = packageItem.End;
-                                            item.Duration = item.End - item.Start;
-                                        }
-                            }
-                        }
                     }
                     _ExpectedTasks?.SetStatus(_LoadTaskExecutionsTask, ExpectedTasks.Status.Done);
                 }
@@ -849,6 +826,29 @@ ORDER BY s.StatId
                                     parentRow = taskRow;
                                 }
                             }
+                    }
+
+                // Once the owning package run has stopped, a task item still marked Running, or one
+                // ending after the package, takes the package's status and end time. Without this,
+                // such tasks would keep End = loadDate and look endless. It runs after the joins,
+                // once _PkgExecutionsById is complete.
+                if (_TaskExecutionsById != null)
+                    foreach (KeyValuePair<long, IDictionary<string, Item>> operation in _TaskExecutionsById)
+                    {
+                        long operationId = operation.Key;
+                        foreach (KeyValuePair<string, Item> tasks in operation.Value)
+                        {
+                            Item item = tasks.Value;
+                            Item packageItem;
+                            if (_PkgExecutionsById.TryGetValue(operationId, out packageItem))
+                                if (packageItem.RunStatus != RunStatus.Running)
+                                    if (item.RunStatus == RunStatus.Running || item.End > packageItem.End)
+                                    {
+                                        item.RunStatus = packageItem.RunStatus;
+                                        item.End = packageItem.End;
+                                        item.Duration = item.End - item.Start;
+                                    }
+                        }
                     }
 
                 if (_TaskExecutionsById != null)
