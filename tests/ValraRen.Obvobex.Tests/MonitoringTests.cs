@@ -57,9 +57,9 @@ namespace ValraRen.Obvobex.Tests
             var Result = LoadResult.OfFeatures(() => CustomRegistry.IncludeIo = true);
             var SalesRows = Result.All().Single(r => r.Name == "Sales" && r.Parent?.Name == "ROWS");
             var First = (IoItem)SalesRows.Items.Values.OrderBy(i => i.Start).First();
-            Assert.Equal(2400, First.ReadInMB);
-            Assert.Equal(2018, First.WriteInMB);
-            Assert.Equal(2400.0 / 7200, First.ReadInMBBySecond, 6);
+            Assert.Equal(48000, First.ReadInMB);
+            Assert.Equal(40360, First.WriteInMB);
+            Assert.Equal(48000.0 / 7200, First.ReadInMBBySecond, 6);
         }
 
         [Fact]
