@@ -45,11 +45,6 @@ namespace SqlServerStandIn
             }) { IsBackground = true }.Start();
         }
 
-        public void Stop()
-        {
-            _Listener.Stop();
-        }
-
         private class Session
         {
             public Stream Stream;

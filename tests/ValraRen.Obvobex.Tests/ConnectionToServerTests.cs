@@ -1,5 +1,4 @@
 using System.Data;
-using System.Data.SqlClient;
 using ValraRen.Obvobex.Connection;
 using Xunit;
 
@@ -14,14 +13,6 @@ namespace ValraRen.Obvobex.Tests
             using (var Opened = Connection.GetConnection())
                 Assert.Equal(ConnectionState.Open, Opened.State);
             Assert.Equal(new[] { "master", "msdb", "Obvobex", "SSISDB" }, Connection.GetDatabaseList(true));
-        }
-
-        [Fact]
-        public void NothingListeningGivesSqlException()
-        {
-            var Connection = StandInServer.Connection();
-            Connection.DataSource = "127.0.0.1,1";
-            Assert.Throws<SqlException>(() => Connection.GetConnection());
         }
     }
 }

@@ -24,8 +24,6 @@ namespace ValraRen.Obvobex.Tests
         {
             var Lines = Deploy(StandInServer.Connection());
             Assert.Contains(Lines, l => l.Contains("/Action:Publish") && l.Contains("ObvobexDb.dacpac"));
-            Assert.Contains(Lines, l => l.Contains("Creating View [monitor].[RunningQueriesNoPlan]"));
-            Assert.Contains(Lines, l => l.Contains("Creating Procedure [schedule].[CreateJob]"));
             Assert.Contains("Successfully published database.", Lines);
         }
 

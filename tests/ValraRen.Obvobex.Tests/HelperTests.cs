@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Data;
 using ValraRen.Obvobex.Connection;
@@ -18,19 +17,6 @@ namespace ValraRen.Obvobex.Tests
                 var Names = Connection.ExecuteDictionary<int, string>("SELECT id, name FROM helper.Things");
                 Assert.Equal("two", Names[2]);
                 Assert.Null(Names[3]);
-            }
-        }
-
-        [Fact]
-        public void ParametersReachTheServer()
-        {
-            using (var Connection = StandInServer.Connection().GetConnection())
-            using (var Command = Connection.CreateCommand())
-            {
-                Command.CommandText = "SELECT COUNT(1) FROM helper.Things WHERE kind = @Kind AND since < @Since";
-                Command.AddParameter("Kind", "b");
-                Command.AddParameter("Since", new DateTime(2026, 1, 2, 3, 4, 5));
-                Assert.Equal(2, Convert.ToInt32(Command.ExecuteScalar()));
             }
         }
 

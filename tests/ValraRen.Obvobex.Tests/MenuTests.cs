@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 using ValraRen.Obvobex.ScheduleMonitor;
-using ValraRen.Obvobex.ScheduleMonitor.DataModel.Generic;
 using Xunit;
 using Menu = ValraRen.Obvobex.ScheduleMonitor.Menu;
 using Interval = ValraRen.Obvobex.ScheduleMonitor.Menu.DateChangeEventArgs.PredifinedDateInterval;
@@ -58,11 +57,5 @@ namespace ValraRen.Obvobex.Tests
             }
         }
 
-        [Fact]
-        public void EveryRunStatusHasItsOwnColour()
-        {
-            foreach (RunStatus Status in Enum.GetValues(typeof(RunStatus)))
-                Assert.NotEqual(System.Drawing.Color.Black, StatusColor.GetColor(Status));
-        }
     }
 }

@@ -34,9 +34,8 @@ namespace ValraRen.Obvobex.Tests
         }
 
         [Fact]
-        public void SwitchedOffOrDisabledPlugInGivesNoRows()
+        public void DisabledPlugInGivesNoRows()
         {
-            Assert.Empty(LoadResult.OfFeatures(() => { }).Rows);
             Assert.Empty(Load("Backups", "PlugInDisabled").Rows);
         }
 

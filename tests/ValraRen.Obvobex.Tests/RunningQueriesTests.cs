@@ -60,7 +60,7 @@ namespace ValraRen.Obvobex.Tests
                 Assert.True(TestSupport.WaitFor(() => TestSupport.Field<PictureBox>(Control, "_ScheduleBox").Height == 32));
             }
         }
-    
+
         [Fact]
         public void RunningQueriesAtATimeCursorShowTheSpanTheyLoaded()
         {

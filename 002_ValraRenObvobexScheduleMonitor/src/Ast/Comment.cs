@@ -7,20 +7,20 @@ namespace ValraRen.Obvobex.ScheduleMonitor.Ast
     /// </summary>
     public class Comment : AbstractStatement
     {
-        private readonly string Text;
-        private readonly bool OnOwnLine;
-        private readonly bool IsEndOfLineComment;
+        private readonly string _Text;
+        private readonly bool _OnOwnLine;
+        private readonly bool _IsEndOfLineComment;
 
         public Comment(string Text, bool OnOwnLine, bool IsEndOfLineComment)
         {
-            this.Text = Text;
-            this.OnOwnLine = OnOwnLine;
-            this.IsEndOfLineComment = IsEndOfLineComment;
+            _Text = Text;
+            _OnOwnLine = OnOwnLine;
+            _IsEndOfLineComment = IsEndOfLineComment;
         }
 
         public override void Print(StringBuilder SB, int Depth)
         {
-            if (OnOwnLine)
+            if (_OnOwnLine)
             {
                 NewLine(SB, Depth);
             }
@@ -28,8 +28,8 @@ namespace ValraRen.Obvobex.ScheduleMonitor.Ast
             {
                 NewWhite(SB, Depth);
             }
-            SB.Append(Text.TrimEnd('\r', '\n'));
-            if (IsEndOfLineComment)
+            SB.Append(_Text.TrimEnd('\r', '\n'));
+            if (_IsEndOfLineComment)
             {
                 NewLine(SB, Depth);
             }
@@ -37,7 +37,7 @@ namespace ValraRen.Obvobex.ScheduleMonitor.Ast
 
         public override string ToString()
         {
-            return Text;
+            return _Text;
         }
     }
 }

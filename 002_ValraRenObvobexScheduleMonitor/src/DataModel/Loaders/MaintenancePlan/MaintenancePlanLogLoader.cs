@@ -38,9 +38,14 @@ namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.Loaders.MaintenancePlan
 			{
 				try
 				{
-					if (Connection.ExecuteScalar<int>($"SELECT ISNULL(OBJECT_ID('[{DbName.Replace("]", "]]").Replace("'", "''")}].dbo.CommandLog'), 0)") != 0)
+					using (var Command = Connection.CreateCommand())
 					{
-						return DbName;
+						Command.CommandText = "SELECT ISNULL(OBJECT_ID(@Name), 0)";
+						Command.AddParameter("@Name", $"[{DbName.Replace("]", "]]")}].dbo.CommandLog");
+						if (Convert.ToInt32(Command.ExecuteScalar()) != 0)
+						{
+							return DbName;
+						}
 					}
 				}
 				catch (Exception)
