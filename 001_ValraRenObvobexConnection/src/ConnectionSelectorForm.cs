@@ -139,6 +139,8 @@ namespace ValraRen.Obvobex.Connection
 			// Volatile connections can still be edited but never deleted from here.
 			DeleteDatabaseButton.Enabled = (databaseConnection != null && !databaseConnection.IsVolatile);
 			EditDatabaseButton.Enabled = (databaseConnection != null);
+			// Confirming needs a connection to hand back.
+			SaveButton.Enabled = (databaseConnection != null);
 		}
 	}
 }

@@ -224,11 +224,11 @@ namespace ValraRen.Obvobex.Connection
 
         /// <summary>
         /// Returns an already opened connection; the caller owns it and must dispose it. Open
-        /// failures propagate as exceptions.
+        /// failures propagate as exceptions, after the connection is disposed.
         /// </summary>
         public IDbConnection GetConnection() {
             IDbConnection Temp = new SqlConnection(this.GetConnectionString(false));
-            Temp.Open();
+            try { Temp.Open(); } catch { Temp.Dispose(); throw; }
             return Temp;
         }
 
@@ -237,7 +237,7 @@ namespace ValraRen.Obvobex.Connection
                 return GetConnection();
             } else {
                 IDbConnection Temp = new SqlConnection(this.GetConnectionString(false, DatabaseName));
-                Temp.Open();
+                try { Temp.Open(); } catch { Temp.Dispose(); throw; }
                 return Temp;
             }
         }
@@ -326,7 +326,9 @@ namespace ValraRen.Obvobex.Connection
             catch (Exception) { }
             foreach (string ConnectionRegistryName in ConnectionRegistryKeys.GetSubKeyNames()) {
                 try {
-                    DatabaseConnection newConnection = new DatabaseConnection(ConnectionRegistryKeys.OpenSubKey(ConnectionRegistryName));
+                    DatabaseConnection newConnection;
+                    using (RegistryKey ConnectionRegistryKey = ConnectionRegistryKeys.OpenSubKey(ConnectionRegistryName))
+                        newConnection = new DatabaseConnection(ConnectionRegistryKey);
                     Result.Add(newConnection);
                     // The match is on the subkey name, not on Name, so a subkey whose name differs
                     // from GetRegistryName(Name) can still be matched. Registry key names are
@@ -417,12 +419,12 @@ namespace ValraRen.Obvobex.Connection
 
         /// <summary>
         /// Every attribute written by SaveToXml is required; a missing one throws
-        /// NullReferenceException, and bad booleans or integers throw FormatException. Fields are
-        /// set directly, so _RegistryName stays unset and _IsVolatile stays false.
+        /// NullReferenceException, and bad booleans or integers throw FormatException. Name goes
+        /// through its property, so _RegistryName follows it; _IsVolatile stays false.
         /// </summary>
         public DatabaseConnection(XmlNode Node) {
             if (Node.Name != "DatabaseConnection") throw new XmlException(String.Format("Expected DatabaseConnection, read {0}", Node.Name));
-            _Name = Node.Attributes["Name"].Value;
+            Name = Node.Attributes["Name"].Value;
             _DataSource = Node.Attributes["DataSource"].Value;
             _InitialCatalog = Node.Attributes["InitialCatalog"].Value;
             _ApplicationName = Node.Attributes["ApplicationName"].Value;

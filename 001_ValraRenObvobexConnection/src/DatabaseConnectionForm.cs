@@ -97,7 +97,8 @@ namespace ValraRen.Obvobex.Connection
                 }
 
                 ErrorLabel.Text = string.Empty;
-                ValidateOkButton.Enabled = true;
+                // A volatile connection is shown read-only and cannot be confirmed.
+                ValidateOkButton.Enabled = !DatabaseConnection.IsVolatile;
                 TestButton.Enabled = true;
             }
             catch (Exception e)

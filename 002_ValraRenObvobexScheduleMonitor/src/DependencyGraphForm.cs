@@ -165,16 +165,18 @@ LEFT JOIN CommonSSIS.dependency.DependencyRules r WITH (NOLOCK) ON r.DependencyR
                     var Timeout = ExternalSystemReader.IsDBNull(2) ? (Int32?)null : Convert.ToInt32(ExternalSystemReader[2]);
                     var Description = ExternalSystemReader[3].ToString();
 
-                    var DependencyRuleId = Convert.ToInt32(ExternalSystemReader[4]);
+                    // A dependency without a rule, or with a rule missing from the rules table,
+                    // has no check box and is always drawn.
+                    var DependencyRuleId = ExternalSystemReader.IsDBNull(4) ? -1 : Convert.ToInt32(ExternalSystemReader[4]);
 
                     if (Timeout.HasValue)
-                        Description = $"{Description}\\nTimeout {Timeout.Value} min";
+                        Description = $"{Description}\nTimeout {Timeout.Value} min";
 
                     // Job names compare case-insensitively here. With the filter on, only edges
                     // touching the selected job pass.
                     if (!this._FilterOnRow || TargetJob.ToUpper() == this._Row.Name.ToUpper() || DependentJob.ToUpper() == this._Row.Name.ToUpper())
                     {
-                        if (this._VisibleRules[DependencyRuleId])
+                        if (!this._VisibleRules.TryGetValue(DependencyRuleId, out Boolean RuleVisible) || RuleVisible)
                         {
                             Boolean IsVisible;
                             // With the filter on, only the dependent end's frequency is checked.
@@ -189,6 +191,7 @@ LEFT JOIN CommonSSIS.dependency.DependencyRules r WITH (NOLOCK) ON r.DependencyR
                                 // AddEdge creates both nodes by name when they are absent, so a
                                 // job appears only if at least one of its edges is visible.
                                 var Edge = Graph.AddEdge(TargetJob, DependentJob);
+                                Edge.LabelText = Description;
                                 var ColorByRule = DataModel.Specific.LegendSeriesSolidColor.GetNextColor(DependencyRuleId);
                                 Edge.Attr.Color = new Microsoft.Msagl.Drawing.Color(ColorByRule.A, ColorByRule.R, ColorByRule.G, ColorByRule.B);
                                 Edge.Attr.LineWidth = 2;

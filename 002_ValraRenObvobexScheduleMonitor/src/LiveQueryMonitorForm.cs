@@ -161,7 +161,8 @@ namespace ValraRen.Obvobex.ScheduleMonitor
 
 		public bool ProcessCmdKey(Form ParentForm, ref System.Windows.Forms.Message Msg, Keys KeyData)
 		{
-			return _ScheduleControl.ProcessCmdKey(ParentForm, ref Msg, KeyData);
+			// Before the first monitored tick or an opened trace there is nothing to handle keys.
+			return _ScheduleControl != null && _ScheduleControl.ProcessCmdKey(ParentForm, ref Msg, KeyData);
 		}
 
 		private void ObvobexForm_Activated(object sender, EventArgs e)

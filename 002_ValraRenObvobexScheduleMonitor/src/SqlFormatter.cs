@@ -335,8 +335,7 @@ namespace ValraRen.Obvobex.ScheduleMonitor
         /// </summary>
         private bool PreviousTokenIsLineFeed(string Query, int Start)
         {
-            // Stops at i > 0, so the character at index 0 is never examined.
-            for (var i = Start - 1; i > 0; i--)
+            for (var i = Start - 1; i >= 0; i--)
             {
                 if (Query[i] == '\r' || Query[i] == '\n')
                 {

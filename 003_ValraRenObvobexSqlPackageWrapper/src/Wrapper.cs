@@ -52,18 +52,20 @@ namespace ValraRen.Obvobex.SqlPackageWrapper
             catch (Exception)
             {
                 // Workaround if error
-                Process ps = Process.Start("cmd.exe", $"/C rmdir /S /Q \"{Dir}\"");
                 // The fallback waits for rmdir to finish; on failure it deletes subdirectories one
                 // by one and then retries, and a failure in that retry propagates to the caller.
-                ps.WaitForExit();
-                if (ps.ExitCode != 0)
+                using (Process ps = Process.Start("cmd.exe", $"/C rmdir /S /Q \"{Dir}\""))
                 {
-                    foreach (string subDir in Directory.GetDirectories(Dir))
+                    ps.WaitForExit();
+                    if (ps.ExitCode != 0)
                     {
-                        DeleteDirectory(subDir);
-                    }
+                        foreach (string subDir in Directory.GetDirectories(Dir))
+                        {
+                            DeleteDirectory(subDir);
+                        }
 
-                    Directory.Delete(Dir, true);
+                        Directory.Delete(Dir, true);
+                    }
                 }
             }
         }

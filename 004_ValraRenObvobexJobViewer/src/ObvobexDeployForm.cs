@@ -229,13 +229,17 @@ EXEC schedule.FinalizeJob @JobId=@JobId
                         }    // cannot rethrow since we are in a new thread
                         finally
                         {
-                            Invoke((MethodInvoker)delegate
+                            try
                             {
-                                // enable all user interface
-                                this.Cursor = Cursors.Default;
-                                DeployButton.Enabled = ParametersGroupBox.Enabled = true;
-                                EnableMenuItems();
-                            });
+                                Invoke((MethodInvoker)delegate
+                                {
+                                    // enable all user interface
+                                    this.Cursor = Cursors.Default;
+                                    DeployButton.Enabled = ParametersGroupBox.Enabled = true;
+                                    EnableMenuItems();
+                                });
+                            }
+                            catch(InvalidOperationException) { }    // the form was closed meanwhile
                         }
                     }));
                     th.Start();
@@ -256,10 +260,15 @@ EXEC schedule.FinalizeJob @JobId=@JobId
         private void AppendUsingColor(string Text, Color Color)
         {
             // Called from the deployment thread and from Wrapper output events. Invoke blocks
-            // until the UI thread has appended the line.
+            // until the UI thread has appended the line; once the form is closed, the line is
+            // dropped and the deployment goes on.
             if(InvokeRequired)
             {
-                Invoke((MethodInvoker)delegate { AppendUsingColor(Text, Color); });
+                try
+                {
+                    Invoke((MethodInvoker)delegate { AppendUsingColor(Text, Color); });
+                }
+                catch(InvalidOperationException) { }
                 return;
             }
             try

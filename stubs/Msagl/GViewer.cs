@@ -1,6 +1,7 @@
 // Stand-in for the MSAGL GDI viewer (Microsoft.Msagl.GraphViewerGdi), which no registry serves: a
 // plain control that draws each node as a labelled box filled with its FillColor and each edge as a
-// line in its colour. The positions come from the layout of the served core package.
+// line in its colour, with its label at its middle. The positions come from the layout of the
+// served core package.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -88,6 +89,8 @@ namespace Microsoft.Msagl.GraphViewerGdi
                     Pen.CustomEndCap = new System.Drawing.Drawing2D.AdjustableArrowCap(3, 3);
                     e.Graphics.DrawLines(Pen, Points);
                 }
+                if (Pair.Key.LabelText != null)
+                    e.Graphics.DrawString(Pair.Key.LabelText, Font, Brushes.DimGray, Points[10]);
             }
             foreach (var Pair in _LaidNodes)
             {

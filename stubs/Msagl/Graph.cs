@@ -47,6 +47,7 @@ namespace Microsoft.Msagl.Drawing
         public Node SourceNode { get; private set; }
         public Node TargetNode { get; private set; }
         public EdgeAttr Attr { get; private set; }
+        public string LabelText { get; set; }
 
         public Edge(Node Source, Node Target)
         {

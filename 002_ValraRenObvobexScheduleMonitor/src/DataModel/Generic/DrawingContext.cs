@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Windows.Forms;
 using System.Linq;
 
@@ -56,12 +57,11 @@ namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.Generic {
             //! NbVisibleRows is just computed by passing the information DisplayHeight / Row Height.
 
             XmlAttribute FrameStartAttrib = Doc.CreateAttribute("FrameStartDate"); Node.Attributes.Append(FrameStartAttrib);
-            // Dates are written with the current culture's default format and read back with
-            // DateTime.Parse, so a file moved between cultures may fail to load or load other
-            // dates.
-            FrameStartAttrib.Value = FrameStartDate.ToString();
+            // Dates are written and read back in the invariant culture, so a file moved between
+            // cultures loads the same dates.
+            FrameStartAttrib.Value = FrameStartDate.ToString(CultureInfo.InvariantCulture);
             XmlAttribute FrameEndAttrib = Doc.CreateAttribute("FrameEndDate"); Node.Attributes.Append(FrameEndAttrib);
-            FrameEndAttrib.Value = FrameEndDate.ToString();
+            FrameEndAttrib.Value = FrameEndDate.ToString(CultureInfo.InvariantCulture);
             XmlAttribute DateIntervalAttrib = Doc.CreateAttribute("DateInterval"); Node.Attributes.Append(DateIntervalAttrib);
             DateIntervalAttrib.Value = DateInterval.ToString();
             return Node;
@@ -83,8 +83,8 @@ namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.Generic {
 
             // Start is set before End, so FrameTotalSeconds is only correct once both lines have
             // run.
-            FrameStartDate = DateTime.Parse(Node.Attributes["FrameStartDate"].Value);
-            FrameEndDate = DateTime.Parse(Node.Attributes["FrameEndDate"].Value);
+            FrameStartDate = DateTime.Parse(Node.Attributes["FrameStartDate"].Value, CultureInfo.InvariantCulture);
+            FrameEndDate = DateTime.Parse(Node.Attributes["FrameEndDate"].Value, CultureInfo.InvariantCulture);
             DateInterval = (DateChangeEventArgs.PredifinedDateInterval)System.Enum.Parse(typeof(DateChangeEventArgs.PredifinedDateInterval), Node.Attributes["DateInterval"].Value);
 
             // The cache is never persisted; a loaded context starts with an empty one.

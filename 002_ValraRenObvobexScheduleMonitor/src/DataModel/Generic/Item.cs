@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Diagnostics;
 using System.Text;
 using System.Collections;
@@ -243,12 +244,12 @@ namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.Generic {
             IdAttrib.Value = Id.ToString();
 
             XmlAttribute StartTimeAttrib = Doc.CreateAttribute("Start"); Node.Attributes.Append(StartTimeAttrib);
-            // Fixed format with milliseconds, unlike the culture-based DrawingContext dates, so
-            // values round-trip exactly.
-            StartTimeAttrib.Value = Start.ToString("yyyy/MM/dd HH:mm:ss.fff");
+            // Fixed format with milliseconds in the invariant culture, so values round-trip
+            // exactly.
+            StartTimeAttrib.Value = Start.ToString("yyyy/MM/dd HH:mm:ss.fff", CultureInfo.InvariantCulture);
 
             XmlAttribute EndTimeAttrib = Doc.CreateAttribute("End"); Node.Attributes.Append(EndTimeAttrib);
-            EndTimeAttrib.Value = End.ToString("yyyy/MM/dd HH:mm:ss.fff");
+            EndTimeAttrib.Value = End.ToString("yyyy/MM/dd HH:mm:ss.fff", CultureInfo.InvariantCulture);
 
             XmlAttribute DurationAttrib = Doc.CreateAttribute("Duration"); Node.Attributes.Append(DurationAttrib);
             DurationAttrib.Value = Duration.ToString();

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Xml;
 using System.Diagnostics;
@@ -28,7 +29,7 @@ namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.Generic {
             ParentNode.AppendChild(Node);
 
             XmlAttribute DateAttribute = Doc.CreateAttribute("Date"); Node.Attributes.Append(DateAttribute);
-            DateAttribute.Value = MessageDate.ToString("yyyy/MM/dd HH:mm:ss.fff");
+            DateAttribute.Value = MessageDate.ToString("yyyy/MM/dd HH:mm:ss.fff", CultureInfo.InvariantCulture);
 
             XmlAttribute TextAttribute = Doc.CreateAttribute("Text"); Node.Attributes.Append(TextAttribute);
             TextAttribute.Value = MessageText;
@@ -42,7 +43,7 @@ namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.Generic {
                 throw new XmlException(String.Format("Expected Message, read {0}", Node.Name));
 
             // Load all parameters from the XML.
-            MessageDate = DateTime.ParseExact(Node.Attributes["Date"].Value, "yyyy/MM/dd HH:mm:ss.fff", null);
+            MessageDate = DateTime.ParseExact(Node.Attributes["Date"].Value, "yyyy/MM/dd HH:mm:ss.fff", CultureInfo.InvariantCulture);
             MessageText = Node.Attributes["Text"].Value;
         }
 

@@ -139,7 +139,8 @@ namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.Generic
 
         public bool Contains(KeyValuePair<TKey, TValue> item)
         {
-            return this.ContainsKey(item.Key);
+            TValue value;
+            return this.TryGetValue(item.Key, out value) && EqualityComparer<TValue>.Default.Equals(value, item.Value);
         }
 
         public void CopyTo(KeyValuePair<TKey, TValue>[] array, int arrayIndex)
@@ -154,7 +155,7 @@ namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.Generic
 
         public bool Remove(KeyValuePair<TKey, TValue> item)
         {
-            return this.Remove(item.Key);
+            return this.Contains(item) && this.Remove(item.Key);
         }
 
         public bool IsReadOnly

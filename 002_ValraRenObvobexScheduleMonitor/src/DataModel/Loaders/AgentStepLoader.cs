@@ -307,7 +307,7 @@ ORDER BY j.job_id, jh.run_date, jh.run_time
                                     // start; later steps of the same run keep the first step's day
                                     // even after midnight. This relies on the query ordering by
                                     // job, then run date and time.
-                                    if (stepId < expStepId || expJobName != jobName)
+                                    if (stepId <= expStepId || expJobName != jobName)
                                     {
                                         keyDate = startDate.Date;
                                     }

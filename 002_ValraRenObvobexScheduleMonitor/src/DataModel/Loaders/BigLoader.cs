@@ -93,7 +93,7 @@ namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.Loaders
         /// <summary>
         /// Registers the merge task as pending, runs all loaders, rethrows the first loader
         /// failure, then joins SSIS runs to agent steps and appends header rows. Status moves
-        /// Pending, Running, Done, or Error if starting or joining throws.
+        /// Pending, Running, Done, or Error if a loader fails or starting or joining throws.
         /// </summary>
         public override IDictionary<AbstractKey, Row> Load(DatabaseConnection DbConnection, ExpandedMemory ExpandedMemory, ExpectedTasks ExpectedTasks, System.DateTime StartDate, System.DateTime EndDate)
         {
@@ -103,8 +103,10 @@ namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.Loaders
             _StartDate = StartDate;
             _EndDate = EndDate;
             _ExpectedTasks?.Add(Task, ExpectedTasks.Status.Pending);
-            // Replaced on every call, so rows from an earlier Load are never carried over.
+            // Replaced on every call, so rows and failures from an earlier Load are never carried
+            // over.
             _Rows = new SortedList<AbstractKey, Row>();
+            _AgentException = _SsisException = _ErrorLogException = _DiskUsageException = _SqlMemoryException = _MaintenancePlanException = _IoException = _AttunityException = _PowerBIException = _TesseractException = _NovitchokException = _TalendException = null;
 
             // Let's compute
             Thread agentThread = new Thread(LoadAgent) { Name = string.Format("Agent Loader on {0}", _DbConnection.Name) };
@@ -305,7 +307,11 @@ namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.Loaders
                 // Rethrows the original exception after cleanup, keeping its stack trace.
                 throw;
             }
-            // Throws exceptions that occurred in threads
+            // Throws exceptions that occurred in threads, after marking the merge as failed
+            if (new[] { _AgentException, _SsisException, _ErrorLogException, _DiskUsageException, _SqlMemoryException, _MaintenancePlanException, _IoException, _AttunityException, _PowerBIException, _TesseractException, _NovitchokException, _TalendException }.Concat(_PlugInExceptions.Values).Any(e => e != null))
+            {
+                _ExpectedTasks?.SetStatus(Task, ExpectedTasks.Status.Error);
+            }
             if (_AgentException != null)
             {
                 throw new Exception(String.Format("Failed to load agent: {0}", _AgentException.Message), _AgentException);

@@ -2,6 +2,7 @@ using ValraRen.Obvobex.Connection;
 using ValraRen.Obvobex.ScheduleMonitor.DataModel.Generic;
 using ValraRen.Obvobex.ScheduleMonitor.DataModel.Specific;
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
@@ -51,7 +52,7 @@ namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.Loaders
 
 						// The SortedList keeps poll dates in ascending order, so the oldest poll
 						// is always First(). Older polls are dropped until the first one falls
-						// inside the requested window.
+						// inside the requested window, or none is left.
 						if (_Queries.Count > 0)
 						{
 							bool removed;
@@ -66,7 +67,7 @@ namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.Loaders
 								else
 									removed = false;
 							}
-							while (removed);
+							while (removed && _Queries.Count > 0);
 						}
 
 						// The previous snapshot must be taken before the new poll is added.
@@ -267,7 +268,7 @@ ORDER BY StartDate ASC, SessionId ASC
 						i.PreviousRunningQueryItem == null ? 0 : (i.WriteInMB - i.PreviousRunningQueryItem.WriteInMB) / (i.LastFlashDate - i.PreviousRunningQueryItem.LastFlashDate).TotalSeconds);
 					// TempDb allocation and the memory grant values are plotted as they are at
 					// each poll, not as differences between polls.
-					AddStackAreaItem(DbConnection, lastFlashDateStr, i.SessionId - 50, sessionIdStr, tempdbRow, ref cpt, i, (double)i.TempDbAllocationInMB);
+					AddStackAreaItem(DbConnection, lastFlashDateStr, i.SessionId - 50, sessionIdStr, tempdbRow, ref cpt, i, i.TempDbAllocationInMB.HasValue ? i.TempDbAllocationInMB.Value : 0);
 
 					AddMirrorStackAreaItem(DbConnection, lastFlashDateStr, sessionIdStr, memoryGrantedUsedRow, ref cpt, i,
 						i.MemoryGrantUsedMemoryInMB.HasValue ? i.MemoryGrantUsedMemoryInMB.Value : 0,
@@ -502,7 +503,7 @@ ORDER BY StartDate ASC, SessionId ASC
                 result.AppendChild(flash);
                 // Milliseconds are kept so that polls within the same second remain separate keys
                 // when the file is loaded.
-                flash.Attributes.Append(Doc.CreateAttribute("Date")).Value = i.Key.ToString("yyyy/MM/dd HH:mm:ss.fff");
+                flash.Attributes.Append(Doc.CreateAttribute("Date")).Value = i.Key.ToString("yyyy/MM/dd HH:mm:ss.fff", CultureInfo.InvariantCulture);
 
                 foreach (KeyValuePair<int, RunningQueryItem> j in i.Value)
                     j.Value.SaveToXml(Doc, flash, dicSqlOptimization);
@@ -535,7 +536,7 @@ ORDER BY StartDate ASC, SessionId ASC
                 }
                 else if (i.Name == "Flash")
                 {
-                    DateTime flash = DateTime.ParseExact(i.Attributes["Date"].Value, "yyyy/MM/dd HH:mm:ss.fff", null);
+                    DateTime flash = DateTime.ParseExact(i.Attributes["Date"].Value, "yyyy/MM/dd HH:mm:ss.fff", CultureInfo.InvariantCulture);
                     IDictionary<int, RunningQueryItem> di = new SortedList<int, RunningQueryItem>();
                     // A duplicate poll date or a duplicate session id within one Flash makes Add
                     // throw, so such a file cannot be loaded.

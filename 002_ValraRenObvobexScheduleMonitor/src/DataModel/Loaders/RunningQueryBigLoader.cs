@@ -36,6 +36,8 @@ namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.Loaders
             _ExpectedTasks = ExpectedTasks;
             _StartDate = StartDate;
             _EndDate = EndDate;
+            // A failure of an earlier Load is not carried over.
+            _Exception = null;
 
             List<Tuple<ILoader, string>> loaders = new List<Tuple<ILoader, string>>();
             loaders.Add(new Tuple<ILoader, string>(new Loaders.RunningQuery.RunningQueryLoader(_Grouping), string.Format("Running Query Loader on {0}", _DbConnection.Name)));

@@ -31,11 +31,11 @@ namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.PlugIn
 
         private static void LoadPlugIns()
         {
+            // The list is filled here and assigned once loading ends, so no other thread sees it
+            // half filled; if loading fails it keeps any plug-ins already read and is not retried.
+            IDictionary<string, PlugIn> plugIns = new SortedList<string, PlugIn>();
             try
             {
-                // The list is assigned before loading, so if loading fails it keeps any plug-ins
-                // already read and is not retried.
-                _PlugInsByName = new SortedList<string, PlugIn>();
                 foreach (string folder in System.IO.Directory.EnumerateDirectories(System.IO.Path.Combine(EnvironmentUtils.RunningAssemblyDirectory, "JobViewerPlugIns")))
                 {
                     foreach (string filename in System.IO.Directory.GetFiles(folder, "*.xml"))
@@ -44,9 +44,9 @@ namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.PlugIn
                         {
                             PlugIn plugIn = PlugIn.CreateFromXmlFile(filename);
                             // When two files declare the same name, the first one read wins.
-                            if (!_PlugInsByName.ContainsKey(plugIn.Definition.Name))
+                            if (!plugIns.ContainsKey(plugIn.Definition.Name))
                             {
-                                _PlugInsByName.Add(plugIn.Definition.Name, plugIn);
+                                plugIns.Add(plugIn.Definition.Name, plugIn);
                             }
                         }
                         catch (Exception ex)
@@ -57,9 +57,11 @@ namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.PlugIn
                         }
                     }
                 }
+                _PlugInsByName = plugIns;
             }
             catch (Exception ex)
             {
+                _PlugInsByName = plugIns;
                 System.Windows.Forms.MessageBox.Show(ex.Message, "Failed to load plugins");
             }
         }

@@ -1,5 +1,7 @@
 using System;
+using System.Globalization;
 using System.Collections.Generic;
+using System.Linq;
 using System.Drawing;
 using System.Text;
 using System.Xml;
@@ -155,8 +157,9 @@ namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.Specific
             }
 
             // Width of the widest formatted value, used to right-align the numbers. ValuesMax is
-            // the largest value across both stacks and is formatted with each legend.
-            int ValuesMaxLength = Math.Max(LegendOverWater == null ? 0 : LegendOverWater.FormatDouble(ValuesMax).Length, LegendUnderWater == null ? 0 : LegendUnderWater.FormatDouble(ValuesMax).Length);
+            // the largest value across both stacks and is formatted with each legend; a stack
+            // without a legend shows its values as plain text, so the widest of those is used.
+            int ValuesMaxLength = Math.Max(LegendOverWater == null ? ValuesOverWater.Values.Select(v => v.ToString().Length).DefaultIfEmpty().Max() : LegendOverWater.FormatDouble(ValuesMax).Length, LegendUnderWater == null ? ValuesUnderWater.Values.Select(v => v.ToString().Length).DefaultIfEmpty().Max() : LegendUnderWater.FormatDouble(ValuesMax).Length);
 
             int ItemIndex = 0;
             ret.Append("}{\\*\\generator Msftedit 5.41.21.2510;}\\viewkind4\\uc1\\pard\\sa200\\sl276\\slmult1\\lang12\\f0\\fs16 ");
@@ -248,10 +251,10 @@ namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.Specific
             ParentNode.AppendChild(MirrorStackedAreaItemNode);
 
             MirrorStackedAreaItemNode.Attributes.Append(Doc.CreateAttribute("Id")).Value = Id.ToString();
-            // Uses the same pattern as ParseExact in the XML constructor. Both use the current
-            // culture, so a file reads back reliably only under the same date separator.
-            MirrorStackedAreaItemNode.Attributes.Append(Doc.CreateAttribute("Start")).Value = Start.ToString("yyyy/MM/dd HH:mm:ss.fff");
-            MirrorStackedAreaItemNode.Attributes.Append(Doc.CreateAttribute("End")).Value = End.ToString("yyyy/MM/dd HH:mm:ss.fff");
+            // Uses the same pattern as ParseExact in the XML constructor, both in the invariant
+            // culture, so a file reads back whatever the date separator of the machine.
+            MirrorStackedAreaItemNode.Attributes.Append(Doc.CreateAttribute("Start")).Value = Start.ToString("yyyy/MM/dd HH:mm:ss.fff", CultureInfo.InvariantCulture);
+            MirrorStackedAreaItemNode.Attributes.Append(Doc.CreateAttribute("End")).Value = End.ToString("yyyy/MM/dd HH:mm:ss.fff", CultureInfo.InvariantCulture);
             MirrorStackedAreaItemNode.Attributes.Append(Doc.CreateAttribute("Duration")).Value = Duration.ToString();
             MirrorStackedAreaItemNode.Attributes.Append(Doc.CreateAttribute("RunStatus")).Value = RunStatus.ToString();
             if (SubSystem != null) MirrorStackedAreaItemNode.Attributes.Append(Doc.CreateAttribute("SubSystem")).Value = SubSystem;
@@ -308,8 +311,8 @@ namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.Specific
             LegendOverWater = ParentRow == null ? null : ParentRow.LegendOverWater;
             LegendUnderWater = ParentRow == null ? null : ParentRow.LegendUnderWater;
             Id = long.Parse(Node.Attributes["Id"].Value);
-            Start = DateTime.ParseExact(Node.Attributes["Start"].Value, "yyyy/MM/dd HH:mm:ss.fff", null);
-            End = DateTime.ParseExact(Node.Attributes["End"].Value, "yyyy/MM/dd HH:mm:ss.fff", null);
+            Start = DateTime.ParseExact(Node.Attributes["Start"].Value, "yyyy/MM/dd HH:mm:ss.fff", CultureInfo.InvariantCulture);
+            End = DateTime.ParseExact(Node.Attributes["End"].Value, "yyyy/MM/dd HH:mm:ss.fff", CultureInfo.InvariantCulture);
             Duration = TimeSpan.Parse(Node.Attributes["Duration"].Value);
             RunStatus = (RunStatus)Enum.Parse(typeof(RunStatus), Node.Attributes["RunStatus"].Value);
             SubSystem = Node.Attributes["SubSystem"] == null ? null : Node.Attributes["SubSystem"].Value;

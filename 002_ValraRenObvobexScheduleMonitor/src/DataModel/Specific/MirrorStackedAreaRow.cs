@@ -342,6 +342,12 @@ namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.Specific
                 {
                     NewItem = new MirrorStackedAreaItem(ChildNode, this);
                 }
+                else if (ChildNode.Name == "StackedAreaRow" || ChildNode.Name == "MirrorStackedAreaRow")
+                {
+                    // Child rows, as SaveToXml writes them.
+                    Row ChildRow = ChildNode.Name == "StackedAreaRow" ? (Row)new StackedAreaRow(ChildNode, DbConnection, this) : new MirrorStackedAreaRow(ChildNode, DbConnection, this);
+                    Children.Add(ChildRow.Key, ChildRow);
+                }
                 else
                 {
                     throw new XmlException(string.Format("Did not expect {0} under MirrorStackedAreaRow", ChildNode.Name));

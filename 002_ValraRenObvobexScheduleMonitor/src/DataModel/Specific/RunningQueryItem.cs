@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
@@ -194,7 +195,7 @@ namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.Specific
                     // The cost number is shown as if it were seconds; from one day (86400) on, a
                     // day count is added, since "hh" alone wraps at 24 hours. Example: 90061 gives
                     // "1 01:01:01".
-                    Builder.AppendLine().AppendFormat("Query Cost:          {0}", MemoryGrantQueryCost.HasValue ? TimeSpan.FromSeconds(MemoryGrantQueryCost.Value).ToString(MemoryGrantQueryCost.Value < 86400 ? "hh\\:mm\\:ss" : @"d hh\:mm\:ss" ) : string.Empty);
+                    Builder.AppendLine().AppendFormat("Query Cost:          {0}", MemoryGrantQueryCost.HasValue ? TimeSpan.FromSeconds(MemoryGrantQueryCost.Value).ToString(MemoryGrantQueryCost.Value < 86400 ? "hh\\:mm\\:ss" : @"d\ hh\:mm\:ss" ) : string.Empty);
                     // "hh" drops whole days, so a timeout or wait of a day or more shows only its
                     // remainder.
                     Builder.AppendLine().AppendFormat("Timeout:             {0}", MemoryGrantTimeout.HasValue ? MemoryGrantTimeout.Value.ToString(@"hh\:mm\:ss") : string.Empty);
@@ -319,8 +320,8 @@ namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.Specific
             Node.Attributes.Append(Doc.CreateAttribute("Id")).Value = this.Id.ToString();
             // This pattern must match the ParseExact pattern in the reading constructor, or files
             // no longer load.
-            Node.Attributes.Append(Doc.CreateAttribute("Start")).Value = this.Start.ToString("yyyy/MM/dd HH:mm:ss.fff");
-            Node.Attributes.Append(Doc.CreateAttribute("End")).Value = this.End.ToString("yyyy/MM/dd HH:mm:ss.fff");
+            Node.Attributes.Append(Doc.CreateAttribute("Start")).Value = this.Start.ToString("yyyy/MM/dd HH:mm:ss.fff", CultureInfo.InvariantCulture);
+            Node.Attributes.Append(Doc.CreateAttribute("End")).Value = this.End.ToString("yyyy/MM/dd HH:mm:ss.fff", CultureInfo.InvariantCulture);
             Node.Attributes.Append(Doc.CreateAttribute("Duration")).Value = this.Duration.ToString();
 
             Node.Attributes.Append(Doc.CreateAttribute("RunStatus")).Value = this.RunStatus.ToString();
@@ -351,7 +352,7 @@ namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.Specific
             } else {
                 Node.Attributes.Append(Doc.CreateAttribute("SqlQueryText")).Value = this.SqlQuery;
             }
-            Node.Attributes.Append(Doc.CreateAttribute("LastFlashDate")).Value = this.LastFlashDate.ToString("yyyy/MM/dd HH:mm:ss.fff");
+            Node.Attributes.Append(Doc.CreateAttribute("LastFlashDate")).Value = this.LastFlashDate.ToString("yyyy/MM/dd HH:mm:ss.fff", CultureInfo.InvariantCulture);
             Node.Attributes.Append(Doc.CreateAttribute("DatabaseName")).Value = this.DatabaseName;
             // Written as milliseconds with the current culture; it is read back with double.Parse,
             // also in the current culture.
@@ -376,10 +377,10 @@ namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.Specific
                 Node.Attributes.Append(Doc.CreateAttribute("MemoryGrantDop")).Value = MemoryGrantDop.Value.ToString();
             }
             if (MemoryGrantRequestTime.HasValue) {
-                Node.Attributes.Append(Doc.CreateAttribute("MemoryGrantRequestTime")).Value = MemoryGrantRequestTime.Value.ToString("yyyy/MM/dd HH:mm:ss.fff");
+                Node.Attributes.Append(Doc.CreateAttribute("MemoryGrantRequestTime")).Value = MemoryGrantRequestTime.Value.ToString("yyyy/MM/dd HH:mm:ss.fff", CultureInfo.InvariantCulture);
             }
             if (MemoryGrantGrantTime.HasValue) {
-                Node.Attributes.Append(Doc.CreateAttribute("MemoryGrantGrantTime")).Value = MemoryGrantGrantTime.Value.ToString("yyyy/MM/dd HH:mm:ss.fff");
+                Node.Attributes.Append(Doc.CreateAttribute("MemoryGrantGrantTime")).Value = MemoryGrantGrantTime.Value.ToString("yyyy/MM/dd HH:mm:ss.fff", CultureInfo.InvariantCulture);
             }
             if (MemoryGrantRequestedMemoryInMB.HasValue) {
                 Node.Attributes.Append(Doc.CreateAttribute("MemoryGrantRequestedMemoryInMB")).Value = MemoryGrantRequestedMemoryInMB.Value.ToString();
@@ -424,8 +425,8 @@ namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.Specific
                 throw new XmlException(string.Format("Expected RunningQueryItem, read {0}", Node.Name));
             }
             this.Id = long.Parse(Node.Attributes["Id"].Value);
-            this.Start = DateTime.ParseExact(Node.Attributes["Start"].Value, "yyyy/MM/dd HH:mm:ss.fff", null);
-            this.End = DateTime.ParseExact(Node.Attributes["End"].Value, "yyyy/MM/dd HH:mm:ss.fff", null);
+            this.Start = DateTime.ParseExact(Node.Attributes["Start"].Value, "yyyy/MM/dd HH:mm:ss.fff", CultureInfo.InvariantCulture);
+            this.End = DateTime.ParseExact(Node.Attributes["End"].Value, "yyyy/MM/dd HH:mm:ss.fff", CultureInfo.InvariantCulture);
             this.Duration = TimeSpan.Parse(Node.Attributes["Duration"].Value);
             this.RunStatus = (RunStatus)Enum.Parse(typeof(RunStatus), Node.Attributes["RunStatus"].Value);
             this.SubSystem = Node.Attributes["SubSystem"] != null ? Node.Attributes["SubSystem"].Value : null;
@@ -439,7 +440,7 @@ namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.Specific
             this.KeyStr = Node.Attributes["KeyStr"].Value;
             // The id must be in SqlStatements, otherwise KeyNotFoundException is thrown.
             this.SqlQuery = Node.Attributes["SqlQueryId"] != null ? SqlStatements[int.Parse(Node.Attributes["SqlQueryId"].Value)] : Node.Attributes["SqlQueryText"].Value;
-            this.LastFlashDate = DateTime.ParseExact(Node.Attributes["LastFlashDate"].Value, "yyyy/MM/dd HH:mm:ss.fff", null);
+            this.LastFlashDate = DateTime.ParseExact(Node.Attributes["LastFlashDate"].Value, "yyyy/MM/dd HH:mm:ss.fff", CultureInfo.InvariantCulture);
             this.DatabaseName = Node.Attributes["DatabaseName"].Value;
             this.CpuTime = TimeSpan.FromMilliseconds(double.Parse(Node.Attributes["CpuTime"].Value));
             this.ReadLogicalInMB = long.Parse(Node.Attributes["ReadLogicalInMB"].Value);
@@ -455,8 +456,8 @@ namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.Specific
             this.BlockingSessionId = Node.Attributes["BlockingSessionId"] != null ? int.Parse(Node.Attributes["BlockingSessionId"].Value) : (int?)null;
             this.IsAggregated = bool.Parse(Node.Attributes["IsAggregated"].Value);
             this.MemoryGrantDop = Node.Attributes["MemoryGrantDop"] != null ? int.Parse(Node.Attributes["MemoryGrantDop"].Value) : (int?)null;
-            this.MemoryGrantRequestTime = Node.Attributes["MemoryGrantRequestTime"] != null ? DateTime.ParseExact(Node.Attributes["MemoryGrantRequestTime"].Value, "yyyy/MM/dd HH:mm:ss.fff", null) : (DateTime?)null;
-            this.MemoryGrantGrantTime = Node.Attributes["MemoryGrantGrantTime"] != null ? DateTime.ParseExact(Node.Attributes["MemoryGrantGrantTime"].Value, "yyyy/MM/dd HH:mm:ss.fff", null) : (DateTime?)null;
+            this.MemoryGrantRequestTime = Node.Attributes["MemoryGrantRequestTime"] != null ? DateTime.ParseExact(Node.Attributes["MemoryGrantRequestTime"].Value, "yyyy/MM/dd HH:mm:ss.fff", CultureInfo.InvariantCulture) : (DateTime?)null;
+            this.MemoryGrantGrantTime = Node.Attributes["MemoryGrantGrantTime"] != null ? DateTime.ParseExact(Node.Attributes["MemoryGrantGrantTime"].Value, "yyyy/MM/dd HH:mm:ss.fff", CultureInfo.InvariantCulture) : (DateTime?)null;
             this.MemoryGrantRequestedMemoryInMB = Node.Attributes["MemoryGrantRequestedMemoryInMB"] != null ? long.Parse(Node.Attributes["MemoryGrantRequestedMemoryInMB"].Value) : (long?)null;
             this.MemoryGrantGrantedMemoryInMB = Node.Attributes["MemoryGrantGrantedMemoryInMB"] != null ? long.Parse(Node.Attributes["MemoryGrantGrantedMemoryInMB"].Value) : (long?)null;
             this.MemoryGrantRequireMemoryInMB = Node.Attributes["MemoryGrantRequireMemoryInMB"] != null ? long.Parse(Node.Attributes["MemoryGrantRequireMemoryInMB"].Value) : (long?)null;

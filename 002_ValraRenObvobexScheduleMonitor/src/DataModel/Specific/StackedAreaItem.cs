@@ -1,5 +1,7 @@
 using System;
+using System.Globalization;
 using System.Collections.Generic;
+using System.Linq;
 using System.Xml;
 using System.Drawing;
 
@@ -187,7 +189,8 @@ namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.Specific
                         C.G,
                         C.B);
             }
-            int Width2 = Legend.FormatDouble(MaxValue).Length;
+            // Without a legend the values are shown as plain text, so the widest of those is used.
+            int Width2 = Legend == null ? Values.Values.Select(v => v.ToString().Length).DefaultIfEmpty().Max() : Legend.FormatDouble(MaxValue).Length;
 
             Result.Append(@"}{\*\generator Msftedit 5.41.21.2510;}\viewkind4\uc1\pard\sa200\sl276\slmult1\lang12\f0\fs16 ");
 
@@ -201,7 +204,7 @@ namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.Specific
             {
                 bool HighLight = ItemSubKey == Row.Key;
                 n++;
-                string Value = Legend.FormatDouble(Row.Value);
+                string Value = Legend == null ? Row.Value.ToString() : Legend.FormatDouble(Row.Value);
                 // Slot 0 prints a coloured swatch using the series colour at index n; slots 6 and
                 // 7 bold the selected row and slot 8 repeats the swatch after it.
                 Result.AppendFormat(@"\highlight{0}    \highlight0  {6}{1}:{2}{3}{4} {5}{7}{8}\line"
@@ -276,7 +279,7 @@ namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.Specific
                                 Res.Append(", ");
                             }
                         }
-                        Res.AppendFormat("{0}: {1}{2}", Value.Key, Legend.FormatDouble(Value.Value), Legend != null && !string.IsNullOrEmpty(Legend.Unit) ? " " + Legend.Unit : string.Empty);
+                        Res.AppendFormat("{0}: {1}{2}", Value.Key, Legend == null ? Value.Value.ToString() : Legend.FormatDouble(Value.Value), Legend != null && !string.IsNullOrEmpty(Legend.Unit) ? " " + Legend.Unit : string.Empty);
                         i++;
                     }
                     return Res.ToString();
@@ -298,8 +301,8 @@ namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.Specific
             ItemNode.Attributes.Append(Doc.CreateAttribute("Id")).Value = Id.ToString();
             // Millisecond, fixed-layout format; the XML constructor parses with exactly this
             // pattern, so both must change together.
-            ItemNode.Attributes.Append(Doc.CreateAttribute("Start")).Value = Start.ToString("yyyy/MM/dd HH:mm:ss.fff");
-            ItemNode.Attributes.Append(Doc.CreateAttribute("End")).Value = End.ToString("yyyy/MM/dd HH:mm:ss.fff");
+            ItemNode.Attributes.Append(Doc.CreateAttribute("Start")).Value = Start.ToString("yyyy/MM/dd HH:mm:ss.fff", CultureInfo.InvariantCulture);
+            ItemNode.Attributes.Append(Doc.CreateAttribute("End")).Value = End.ToString("yyyy/MM/dd HH:mm:ss.fff", CultureInfo.InvariantCulture);
             ItemNode.Attributes.Append(Doc.CreateAttribute("Duration")).Value = Duration.ToString();
             ItemNode.Attributes.Append(Doc.CreateAttribute("RunStatus")).Value = RunStatus.ToString();
             if (SubSystem != null)
@@ -374,8 +377,8 @@ namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.Specific
             Legend = ParentRow != null ? ParentRow.Legend : null;
 
             Id = long.Parse(Node.Attributes["Id"].Value);
-            Start = DateTime.ParseExact(Node.Attributes["Start"].Value, "yyyy/MM/dd HH:mm:ss.fff", null);
-            End = DateTime.ParseExact(Node.Attributes["End"].Value, "yyyy/MM/dd HH:mm:ss.fff", null);
+            Start = DateTime.ParseExact(Node.Attributes["Start"].Value, "yyyy/MM/dd HH:mm:ss.fff", CultureInfo.InvariantCulture);
+            End = DateTime.ParseExact(Node.Attributes["End"].Value, "yyyy/MM/dd HH:mm:ss.fff", CultureInfo.InvariantCulture);
             Duration = TimeSpan.Parse(Node.Attributes["Duration"].Value);
             RunStatus = (RunStatus)Enum.Parse(typeof(RunStatus), Node.Attributes["RunStatus"].Value);
 

@@ -236,6 +236,12 @@ namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.Specific
                 {
                     item = new StackedAreaItem(child, this);
                 }
+                else if (child.Name == "StackedAreaRow" || child.Name == "MirrorStackedAreaRow")
+                {
+                    // Child rows, as SaveToXml writes them.
+                    Row childRow = child.Name == "StackedAreaRow" ? (Row)new StackedAreaRow(child, DbConnection, this) : new MirrorStackedAreaRow(child, DbConnection, this);
+                    Children.Add(childRow.Key, childRow);
+                }
                 else
                 {
                     throw new XmlException(string.Format("Did not expect {0} under StackedAreaRow", child.Name));

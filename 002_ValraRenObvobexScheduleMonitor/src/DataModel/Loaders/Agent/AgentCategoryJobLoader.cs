@@ -84,9 +84,10 @@ AND t.name = 'sysjobs'");
 				this.Categories = new SortedList<AbstractKey, Row>();
 				this.Jobs = new Dictionary<AbstractKey, Row>();
 
-				// Without read access to msdb.dbo.sysjobs, the task ends as Aborted rather than
-				// Error, and Categories and Jobs stay empty but not null.
-				if (!CheckMsdbAccess())
+				// Without read access to msdb.dbo.sysjobs, which the offline mock does not need, the
+				// task ends as Aborted rather than Error, and Categories and Jobs stay empty but not
+				// null.
+				if (!DatabaseConnection.MOCK_OFFLINE && !CheckMsdbAccess())
 				{
 					this._ExpectedTasks?.SetStatus(Task, ExpectedTasks.Status.Aborted);
 					return;

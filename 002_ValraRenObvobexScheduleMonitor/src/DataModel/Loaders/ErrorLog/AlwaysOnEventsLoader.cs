@@ -111,10 +111,10 @@ FROM sys.fn_xe_file_target_read_file(@TraceFile, null, null, null)
 WHERE DATEADD(HOUR, @utc_adjustment, CONVERT(XML, event_data).value('(event/@timestamp)[1]', 'datetime')) BETWEEN @StartDate AND @EndDate
 ";
                             AddParameter(Command, "@TraceFile", TraceFile);
-                            // Dates are sent as text in year-first form so the server reads them
-                            // the same whatever the client culture.
-                            AddParameter(Command, "@StartDate", _StartDate.ToString("yyyy/MM/dd HH:mm:ss"));
-                            AddParameter(Command, "@EndDate", _EndDate.ToString("yyyy/MM/dd HH:mm:ss"));
+                            // Dates are sent as dates, so neither the client culture nor the
+                            // session's date format changes how the server reads them.
+                            AddParameter(Command, "@StartDate", _StartDate);
+                            AddParameter(Command, "@EndDate", _EndDate);
 
                             using (var Reader = Command.ExecuteReader())
                             {

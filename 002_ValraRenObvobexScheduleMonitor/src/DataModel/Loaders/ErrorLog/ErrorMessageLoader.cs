@@ -184,8 +184,9 @@ namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.Loaders.ErrorLog
 					++index;
 				}
 
-				// Move message to top, for faster lookup.
-				if (ErrorMessage != null && index > 0)
+				// Move message to top, for faster lookup, unless it would then come before a more
+				// specific template that it also matches, such as the zero-error CHECKDB one.
+				if (ErrorMessage != null && index > 0 && !ErrorMessages.Take(index).Any(m => ErrorMessage.Pattern.IsMatch(m.Text)))
 				{
 					ErrorMessages.RemoveAt(index);
 					ErrorMessages.Insert(0, ErrorMessage);

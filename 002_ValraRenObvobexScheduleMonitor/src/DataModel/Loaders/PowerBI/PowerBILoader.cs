@@ -258,8 +258,9 @@ ORDER BY 1, 2
                                 Newtonsoft.Json.Linq.JToken
                                     json = Newtonsoft.Json.Linq.JToken.Parse(details);
 
+                                // Details without an Errors member have no embedded errors.
                                 foreach (Newtonsoft.Json.Linq.JToken
-                                    jtokenError in json.SelectToken("Errors"))
+                                    jtokenError in json.SelectToken("Errors") ?? new Newtonsoft.Json.Linq.JArray())
                                 {
                                     Newtonsoft.Json.Linq.JToken
                                         jtokenMessage = jtokenError.SelectToken("Message");

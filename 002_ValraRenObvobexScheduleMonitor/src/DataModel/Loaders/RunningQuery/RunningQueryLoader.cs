@@ -327,7 +327,7 @@ ORDER BY IsAggregated DESC, StartDate ASC, SessionId ASC
 										RunStatus = RunStatus.Success,
 										Id = ItemCounter++,
 										Legend = GraphTempDb.Legend,
-										Values = new Dictionary<string, double> { { "TempDb Allocation", NewItem.TempDbAllocationInMB.Value } },
+										Values = new Dictionary<string, double> { { "TempDb Allocation", NewItem.TempDbAllocationInMB.HasValue ? NewItem.TempDbAllocationInMB.Value : 0 } },
 									});
 								}
 								GraphTempDb.SetLegendMaxValueFromDynamicValues();

@@ -147,7 +147,7 @@ ORDER BY mc.FlashDate
 						// item per sample.
 						ReadGrants(conn, row_MemoryPagesInMB);
 
-						ReadStackedArea(conn, row_MemoryPagesInMB, "Memory Clerks", "Memory Clerk Types",
+						ReadStackedArea(conn, row_MemoryPagesInMB ?? HeaderRow, "Memory Clerks", "Memory Clerk Types",
 							string.Format(@"
 SELECT mc.FlashDate, mc.ClerkType, ISNULL(SUM(mc.PagesInMB), 0) AS PagesInMB
 FROM [{0}].monitor.MemoryClerks mc
@@ -167,7 +167,7 @@ ORDER BY mc.FlashDate, mc.ClerkType
 							, _MonitoringDatabase) //format
 							, _MaxServerMemoryInMB, false, "MB", IconSqlMemoryClerk);
 
-						ReadStackedArea(conn, row_MemoryPagesInMB, "Memory Brokers", "Memory Broker Types", 
+						ReadStackedArea(conn, row_MemoryPagesInMB ?? HeaderRow, "Memory Brokers", "Memory Broker Types", 
 							string.Format(@"
 SELECT mb.FlashDate, mb.MemoryBrokerType, ISNULL(SUM(mb.AllocationInMB), 0) AS AllocationInMB
 FROM [{0}].monitor.MemoryBrokers mb
@@ -187,7 +187,7 @@ ORDER BY mb.FlashDate, mb.MemoryBrokerType
 							, _MonitoringDatabase) //format
 							, _MaxServerMemoryInMB, false, "MB", IconSqlMemoryBroker);
 
-						ReadStackedArea(conn, row_MemoryPagesInMB, "Memory Nodes", "Memory Node Id and Processor Group", 
+						ReadStackedArea(conn, row_MemoryPagesInMB ?? HeaderRow, "Memory Nodes", "Memory Node Id and Processor Group", 
 							string.Format(@"
 SELECT mn.FlashDate, CAST(mn.MemoryNodeId AS VARCHAR(12)) + ' - ' + CAST(mn.ProcessorGroup AS VARCHAR(12)), ISNULL(SUM(mn.PagesInMB), 0) AS PagesInMB
 FROM [{0}].monitor.MemoryNodes mn
@@ -299,7 +299,7 @@ BatchRequest AS
 SELECT
 	br.FlashDate,
 	'Request With Compilation' AS CounterName,
-	(100.0 * c.CounterValue) / br.CounterValue AS CompilPerBatchRequestPercent
+	CASE WHEN br.CounterValue = 0 THEN 0 ELSE (100.0 * c.CounterValue) / br.CounterValue END AS CompilPerBatchRequestPercent
 FROM BatchRequest br
 INNER JOIN ( SELECT c.FlashDate, SUM(c.CounterValue) AS CounterValue FROM Compil c WHERE c.CounterValue IS NOT NULL GROUP BY c.FlashDate ) c ON c.FlashDate = br.FlashDate
 ORDER BY 1, 2
@@ -321,7 +321,7 @@ ORDER BY 1, 2
 							// counter's previous sample. For example, 600 compilations over 60 s
 							// is 10/sec. When the elapsed time is missing or zero, the value is
 							// NULL rather than a division by zero.
-							StackedAreaRow row_Compilations2 = ReadStackedArea(conn, row_Compilations, "Compilations", "Compilations",
+							StackedAreaRow row_Compilations2 = ReadStackedArea(conn, row_Compilations ?? HeaderRow, "Compilations", "Compilations",
 								string.Format(@"
 SELECT
 	pc.FlashDate,
@@ -357,7 +357,7 @@ ORDER BY 1, 2
 								}
 							}
 
-							StackedAreaRow row_Batches = ReadStackedArea(conn, row_Compilations, "Batch Request", "Request / s",
+							StackedAreaRow row_Batches = ReadStackedArea(conn, row_Compilations ?? HeaderRow, "Batch Request", "Request / s",
 								string.Format(@"
 SELECT
 	pc.FlashDate,
@@ -385,7 +385,7 @@ ORDER BY 1, 2
 								row_Batches.Legend.Series["Batch Requests/sec"] = new LegendSeriesSolidColor(Color.FromArgb(192, Color.ForestGreen));
 							}
 
-							StackedAreaRow row_transaction = ReadStackedArea(conn, row_Compilations, "Active Transactions", "Active Transactions",
+							StackedAreaRow row_transaction = ReadStackedArea(conn, row_Compilations ?? HeaderRow, "Active Transactions", "Active Transactions",
 								string.Format(@"
 SELECT
 	pc.FlashDate,
@@ -441,7 +441,7 @@ ORDER BY 1"
 							// The ratio is the counter divided by its base counter, taken at the
 							// same timestamp. For example, 950 / 1000 plots as 95 %. A zero base
 							// yields 0 instead of dividing by zero.
-							StackedAreaRow row_BufferCacheHitRatio = ReadStackedArea(conn, row_PageLifeExpectancy, "Buffer Cache Hit Ratio", "Buffer Cache Hit Ratio",
+							StackedAreaRow row_BufferCacheHitRatio = ReadStackedArea(conn, row_PageLifeExpectancy ?? HeaderRow, "Buffer Cache Hit Ratio", "Buffer Cache Hit Ratio",
 								string.Format(@"
 SELECT
 	CHR_Denom.FlashDate,
