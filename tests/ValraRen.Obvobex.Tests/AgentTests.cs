@@ -64,6 +64,11 @@ namespace ValraRen.Obvobex.Tests
             Assert.Equal(5, Rows.Count);
             Assert.All(Rows.Values, Day => Assert.Single(Day.Children));
             Assert.Equal(Enumerable.Range(0, 5).Select(d => DateTime.Today.AddDays(d - 4).AddHours(2)), Rows.Values.Select(Day => Day.Items.Values.Single().Start).OrderBy(d => d));
+
+            // Split by day, each daily run of a one-step job stays under its own day.
+            var Backups = LoadResult.Of(new BigLoader(null, true)).All().Where(r => r.Name == "Backup").ToList();
+            Assert.Equal(2, Backups.Count);
+            Assert.All(Backups, Step => Assert.Single(Step.Items));
         }
     }
 }

@@ -53,6 +53,10 @@ namespace ValraRen.Obvobex.Tests
             Assert.Equal(RunStatus.Canceled, At(Result.Named("Ledger Report"), DateTime.Today.AddHours(-2)));
             Assert.Single(Result.Named("Login Errors").Items);
             Assert.NotEmpty(Result.Named("PBIRS\\SSAS").Items);
+
+            // Details without an Errors member add no errors of their own.
+            var NoErrors = LoadResult.OfFeatures(() => CustomRegistry.IncludePowerBI = true, "PowerBiNoErrors");
+            Assert.Equal(18, NoErrors.Named("Sales Dashboard").Items.Count);
         }
 
         [Fact]

@@ -72,6 +72,21 @@ namespace ValraRen.Obvobex.Tests
             Assert.Equal(NewConnection("Xml", 2).GetConnectionString(false), Read.GetConnectionString(false));
             Assert.Equal(2, Read.OrderInJobViewer);
             Assert.Throws<XmlException>(() => new DatabaseConnection(Root));
+
+            // A connection read from XML can be saved and marked last used.
+            Read = new DatabaseConnection(NewConnection("Xml Read", 2).SaveToXml(Doc, Root));
+            try
+            {
+                Read.PushToRegistry();
+                Read.SetAsLastUsedInRegistry();
+                DatabaseConnection LastUsed;
+                DatabaseConnection.GetAllFromRegistry(out LastUsed);
+                Assert.Equal("Xml Read", LastUsed?.Name);
+            }
+            finally
+            {
+                DatabaseConnection.DeleteFromRegistry("Xml Read");
+            }
         }
     }
 }

@@ -9,9 +9,11 @@ namespace ValraRen.Obvobex.Tests
 {
     public class DependencyGraphTests
     {
-        private static DependencyGraphForm Open(bool ForThisJob)
+        private static DependencyGraphForm Open(bool ForThisJob, string Database = "master")
         {
-            var Row = new AgentJobRow { DbConnection = StandInServer.Connection(), Name = "ETL HOURLY Sync Stock" };
+            var Connection = StandInServer.Connection();
+            Connection.InitialCatalog = Database;
+            var Row = new AgentJobRow { DbConnection = Connection, Name = "ETL HOURLY Sync Stock" };
             var Form = new DependencyGraphForm(Row, ForThisJob);
             Form.Show();
             Application.DoEvents();
@@ -49,6 +51,15 @@ namespace ValraRen.Obvobex.Tests
                 Assert.Equal(3, Graph(Form).EdgeCount);
                 Assert.All(Graph(Form).Edges, e => Assert.Contains("ETL HOURLY Sync Stock", new[] { e.SourceNode.Id, e.TargetNode.Id }));
                 Assert.Equal(Microsoft.Msagl.Drawing.Color.MistyRose.G, Graph(Form).FindNode("ETL HOURLY Sync Stock").Attr.FillColor.G);
+            }
+        }
+
+        [Fact]
+        public void DependenciesOfNoKnownRuleAreDrawnToo()
+        {
+            using (var Form = Open(false, "UnknownRule"))
+            {
+                Assert.Equal(2, Graph(Form).EdgeCount);
             }
         }
     }

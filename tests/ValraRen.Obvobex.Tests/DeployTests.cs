@@ -37,6 +37,27 @@ namespace ValraRen.Obvobex.Tests
         }
 
         [Fact]
+        public void OutputAfterTheWindowIsClosedIsDropped()
+        {
+            // The deployment thread reports through AppendUsingColor; the window may be closed
+            // while it runs.
+            var Form = new ObvobexDeployForm(StandInServer.Connection());
+            Form.Show();
+            Application.DoEvents();
+            Form.Close();
+            var Append = typeof(ObvobexDeployForm).GetMethod("AppendUsingColor", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+            Exception Error = null;
+            var Deployment = new System.Threading.Thread(() =>
+            {
+                try { Append.Invoke(Form, new object[] { "Deployment is successfull", System.Drawing.Color.DarkGreen }); }
+                catch (Exception Ex) { Error = Ex; }
+            });
+            Deployment.Start();
+            Assert.True(TestSupport.WaitFor(() => !Deployment.IsAlive, 5000));
+            Assert.Null(Error);
+        }
+
+        [Fact]
         public void ScheduleValidationDisablesDeployWithItsMessage()
         {
             using (var Form = new ObvobexDeployForm(StandInServer.Connection()))

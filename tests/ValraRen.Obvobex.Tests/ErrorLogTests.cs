@@ -24,10 +24,13 @@ namespace ValraRen.Obvobex.Tests
         {
             var Result = Load();
             var Mssql = Result.Named("MSSQL");
-            Assert.Equal(new[] { "Backup", "Lock", "Login", "Resource", "Unknown" }, Mssql.Children.Values.Select(r => r.Name).ToArray());
+            Assert.Equal(new[] { "Backup", "CheckDb", "Lock", "Login", "Resource", "Unknown" }, Mssql.Children.Values.Select(r => r.Name).ToArray());
             Assert.Equal(RunStatus.Success, StatusUnder(Result, "Backup", "Database backed up"));
             Assert.Equal(RunStatus.Retry, StatusUnder(Result, "Lock", "deadlocked"));
             Assert.Equal(RunStatus.Failure, StatusUnder(Result, "Resource", "is full"));
+            // A clean CHECKDB after one that found errors is still informational.
+            Assert.NotEqual(RunStatus.Success, StatusUnder(Result, "CheckDb", "found 2 errors"));
+            Assert.Equal(RunStatus.Success, StatusUnder(Result, "CheckDb", "found 0 errors"));
             // The archive before the current log is read too; the missing ones (22004) are skipped.
             Assert.Equal(DateTime.Today.AddHours(-1), Result.Named("Backup").Children.Values.SelectMany(r => r.Items.Values).Min(i => i.Start));
             Assert.Equal(ExpectedTasks.Status.Done, Result.Tasks.GetStatus(TaskDefinition.ErrorLogLoad));

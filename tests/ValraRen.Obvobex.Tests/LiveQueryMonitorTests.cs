@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -26,6 +27,9 @@ namespace ValraRen.Obvobex.Tests
             {
                 Form.Show();
                 Application.DoEvents();
+                // Before the first tick there is nothing to take a key.
+                var Key = new System.Windows.Forms.Message();
+                Assert.False(Form.ProcessCmdKey(Form, ref Key, Keys.F5));
                 TestSupport.Field<CheckBox>(Form, "MonitorCheckBox").Checked = true;
                 var Tick = typeof(LiveQueryMonitorForm).GetMethod("RefreshTimer_Tick", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
                 // The first tick builds the timeline; each later one polls.
@@ -46,14 +50,22 @@ namespace ValraRen.Obvobex.Tests
                 Control.Plexi_Show(System.Drawing.Point.Empty, System.Drawing.Point.Empty, TestSupport.Field<ReactivePictureBox>(Control, "_ScheduleBox"), Cpu, Items[1], Session);
                 Assert.StartsWith("/* Sql Query successfully formatted */", TestSupport.Field<RichTextBox>(Form, "QueryStatementTextBox").Text);
             }
+
+            // A window that has moved past every earlier poll starts again from a new one.
+            var Loader = new LiveQueryMonitorLoader();
+            Assert.NotNull(Loader.Load(StandInServer.Connection(), new ExpandedMemory(null), null, DateTime.Now.AddMinutes(-15), DateTime.Now));
+            Assert.NotNull(Loader.Load(StandInServer.Connection(), new ExpandedMemory(null), null, DateTime.Now.AddMinutes(1), DateTime.Now.AddMinutes(16)));
         }
 
         [Fact]
         public void TraceWrittenWhilePollingReplaysWithoutServer()
         {
             var Trace = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".obvobextrace.zip");
+            var Culture = Thread.CurrentThread.CurrentCulture;
             try
             {
+                // Written where dates read day first with dots, replayed where they read month first.
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
                 List<string> Polled;
                 using (var Form = new Form())
                 {
@@ -70,6 +82,7 @@ namespace ValraRen.Obvobex.Tests
                     Polled = Rows(Control).Values.Select(r => r.Name + ":" + r.Items.Count).ToList();
                 }
                 Assert.True(File.Exists(Trace));
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
 
                 using (var Form = new Form())
                 {
@@ -86,6 +99,7 @@ namespace ValraRen.Obvobex.Tests
             }
             finally
             {
+                Thread.CurrentThread.CurrentCulture = Culture;
                 File.Delete(Trace);
             }
         }

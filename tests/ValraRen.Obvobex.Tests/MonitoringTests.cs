@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Xml;
 using ValraRen.Obvobex.Connection;
 using ValraRen.Obvobex.ScheduleMonitor;
 using ValraRen.Obvobex.ScheduleMonitor.DataModel.Generic;
@@ -49,6 +50,28 @@ namespace ValraRen.Obvobex.Tests
             Assert.Equal(3, AtFirstSnapshot("Memory Clerks").Values.Count);
             Assert.Contains(Result.All(), r => r.Name == "Page Life Expectancy");
             Assert.Equal(ExpectedTasks.Status.Done, Result.Tasks.GetStatus(TaskDefinition.SqlMemoryCpuLoad));
+
+            // A chart row saved with the charts under it reads back with them.
+            var Compilation = (StackedAreaRow)Result.Named("% Compilation in Batch Request");
+            var Doc = new XmlDocument();
+            var Saved = Compilation.SaveToXml(Doc, Doc.AppendChild(Doc.CreateElement("Rows")));
+            Assert.Equal(Compilation.Children.Values.Select(r => r.Name), new StackedAreaRow(Saved, null, null).Children.Values.Select(r => r.Name));
+
+            // With one sample there is no compilation share yet; the charts under it still show.
+            var SingleSample = LoadResult.OfFeatures(() => CustomRegistry.IncludeSqlMemory = true, "SingleSample");
+            Assert.DoesNotContain(SingleSample.All(), r => r.Name == "% Compilation in Batch Request");
+            Assert.Contains(SingleSample.All(), r => r.Name == "Active Transactions");
+        }
+
+        [Fact]
+        public void ChartItemsWithoutLegendShowTheirValuesAsText()
+        {
+            var Values = new Dictionary<string, double> { { "Reads", 125 }, { "Writes", 3 } };
+            var Stacked = new StackedAreaItem { Values = Values };
+            Assert.Contains("Reads: 125", Stacked.StatusSummary);
+            Assert.Contains("125", Stacked.GetRtfDetails("Reads"));
+            var Mirror = new MirrorStackedAreaItem { ValuesOverWater = Values, ValuesUnderWater = new Dictionary<string, double> { { "Blocked", 1 } } };
+            Assert.Contains("125", Mirror.GetRtfDetails("Reads"));
         }
 
         [Fact]
@@ -68,6 +91,21 @@ namespace ValraRen.Obvobex.Tests
             var Result = LoadResult.OfFeatures(() => CustomRegistry.IncludeDiskUsage = true, "NoDiskUsage");
             Assert.Empty(Result.Rows);
             Assert.Equal(ExpectedTasks.Status.Aborted, Result.Tasks.GetStatus(TaskDefinition.DiskUsageLoad));
+        }
+
+        [Fact]
+        public void FailedDiskUsageFailsThatRefreshOnly()
+        {
+            ProgramStartTests.NoFeatures();
+            CustomRegistry.IncludeDiskUsage = true;
+            var Loader = new BigLoader(null, false);
+            var Failing = StandInServer.Connection();
+            Failing.InitialCatalog = "DiskUsageFails";
+            var Tasks = new ExpectedTasks();
+            Assert.StartsWith("Failed to load Disk Usage", Assert.Throws<Exception>(() => Loader.Load(Failing, new ExpandedMemory(null), Tasks, DateTime.Today.AddDays(-1), DateTime.Today)).Message);
+            Assert.Equal(ExpectedTasks.Status.Error, Tasks.GetStatus(TaskDefinition.BigMerge));
+
+            Assert.NotEmpty(LoadResult.Of(Loader).Rows);
         }
     }
 }

@@ -31,6 +31,22 @@ namespace ValraRen.Obvobex.Tests
             var Cpu = (StackedAreaItem)Chain.Children.Values.Single(r => r.Name == "Cpu Time").Items.Values.OrderBy(i => i.Start).Last();
             Assert.True(Cpu.Values.Values.Sum() > 0);
             Assert.Contains(Chain.Children.Values, r => r.Name == "TempDb Allocation");
+
+            // A memory grant costed over a day shows the days before its time.
+            var Costly = Load(RunningQueryGrouping.SessionId).All().SelectMany(r => r.Items.Values).OfType<RunningQueryItem>().First(i => i.MemoryGrantQueryCost == 90061);
+            Assert.Contains("Query Cost:          1 01:01:01", Costly.DetailsRight);
+        }
+
+        [Fact]
+        public void FailedLoaderFailsThatLoadOnly()
+        {
+            ProgramStartTests.NoFeatures();
+            CustomRegistry.IncludeDiskUsage = true;
+            var Loader = new RunningQueryBigLoader(RunningQueryGrouping.DatabaseName);
+            var Failing = StandInServer.Connection();
+            Failing.InitialCatalog = "DiskUsageFails";
+            Assert.Throws<Exception>(() => LoadResult.Of(Loader, Failing));
+            Assert.Contains(LoadResult.Of(Loader).Rows.Values, r => r.Name == "Sales");
         }
 
         [Fact]
