@@ -55,6 +55,13 @@ namespace ValraRen.Obvobex.ScheduleMonitor
 			Application.AddMessageFilter(this);
 		}
 
+		protected override void Dispose(bool disposing)
+		{
+			// The filter added in the constructor would otherwise keep this overlay alive.
+			Application.RemoveMessageFilter(this);
+			base.Dispose(disposing);
+		}
+
 		protected override void OnFormClosing(FormClosingEventArgs e)
 		{
 			// hack to fix aero effect when the window closes

@@ -100,12 +100,7 @@ namespace ValraRen.Obvobex.ScheduleMonitor
                 var Sc = c.PointToScreen(new Point(e.X, e.Y));
                 var loc = this.PointToClient(Sc);
                 var item = _CurrentlyVisibleReactiveMap == null ? null : _CurrentlyVisibleReactiveMap.GetItem(loc);
-                // No item under the cursor means no cursor change and no overlay update, so the
-                // else branch below never runs.
-                if (item == null)
-                {
-                    return;
-                }
+                // No item under the cursor resets the cursor and updates the overlay with nothing.
 
                 // Update cursor
                 var c_cursor = item != null ? item.Cursor : Cursors.Default;
@@ -116,7 +111,7 @@ namespace ValraRen.Obvobex.ScheduleMonitor
 
                 // Get memory rectangle
                 string SenderKey = null;
-                if(_ReactiveImage != null && item.Item != null)
+                if(_ReactiveImage != null && item != null && item.Item != null)
                 {
                     if ((item.Item is DataModel.Specific.StackedAreaItem) || (item.Item is DataModel.Specific.MirrorStackedAreaItem))
                     {

@@ -165,6 +165,9 @@ namespace ValraRen.Obvobex.ScheduleMonitor
                     ScheduleTitleTimeLineBox.PaintingImage.Graphics.DrawString(_Title, _FFont, _Brush, _Position, _DrawingContext.RowHeaderHeight);
                 }
             }
+            _FFont.Dispose();
+            foreach (Pen _Disposed in new[] { _0Pen, _30Pen, _P30Pen, _P15Pen, _P5Pen, _P1Pen })
+                _Disposed.Dispose();
         }
 
         public virtual void PaintSchedule(ReactiveImage ReactiveImage)
@@ -184,6 +187,8 @@ namespace ValraRen.Obvobex.ScheduleMonitor
 
                 ReactiveImage.Graphics.DrawLine(_Pen, new Point(_Position, 0), new Point(_Position, ReactiveImage.Height));
             }
+            foreach (Pen _Disposed in new[] { _30Pen, _P30Pen, _P15Pen, _P5Pen, _P1Pen })
+                _Disposed.Dispose();
         }
     }
 }

@@ -187,15 +187,16 @@ namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.Generic {
             float w = Math.Max(1f, (float)((End - Start).TotalSeconds * ReactiveImage.Width / FrameTotalSeconds));
 
             // Draw a Rectangle around the whole item.
-            Pen SchedulePen = GetSchedulePen();
             // A transparent colour skips the outline, and a 1-pixel bar gets no fill, so only its
             // outline marks it.
-            if (SchedulePen.Color != Color.Transparent)
-                ReactiveImage.Graphics.DrawRectangle(SchedulePen, X, 0, w, ReactiveImage.Height - 1);
+            using (Pen SchedulePen = GetSchedulePen())
+                if (SchedulePen.Color != Color.Transparent)
+                    ReactiveImage.Graphics.DrawRectangle(SchedulePen, X, 0, w, ReactiveImage.Height - 1);
 
             // Draw Item Inside.
             if (w > 1f)
-                ReactiveImage.Graphics.FillRectangle(GetScheduleBrush(), X, 1, w, ReactiveImage.Height - 2);
+                using (Brush ScheduleBrush = GetScheduleBrush())
+                    ReactiveImage.Graphics.FillRectangle(ScheduleBrush, X, 1, w, ReactiveImage.Height - 2);
 
             // Register the Reactive Brush.
             ReactiveImage.ReactiveMap.Register((int)X, 0, (int)w, ReactiveImage.Height, GetScheduleReactiveItem(DrawingContext));
@@ -208,7 +209,7 @@ namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.Generic {
         }
 
         public virtual Pen GetSchedulePen() {
-            // A new Pen and Brush are made on each call and not disposed here.
+            // A new Pen and Brush are made on each call; the caller disposes them.
             return new Pen(GetScheduleColor());
         }
 

@@ -206,8 +206,9 @@ namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.Generic
                 x += 18;
             }
 
-            var font = new Font("Segoe UI", 8.25F, Style, GraphicsUnit.Point, 0);
-            ReactiveImage.Graphics.DrawString(Name, font, Brush, x, 0);
+            using (var font = new Font("Segoe UI", 8.25F, Style, GraphicsUnit.Point, 0))
+                ReactiveImage.Graphics.DrawString(Name, font, Brush, x, 0);
+            Brush.Dispose();
             
             // The whole header area is registered first, so the expand button registered after it
             // overwrites its own part of the map.

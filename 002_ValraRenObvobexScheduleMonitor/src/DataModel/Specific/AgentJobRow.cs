@@ -233,8 +233,7 @@ namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.Specific
                             // lower half reach the job row registered above or the job run
                             // registered below.
                             ReactiveImage.Graphics.DrawRectangle(Item.GetSchedulePen(), X, ReactiveImage.Height / 2, W, ReactiveImage.Height / 2);
-                            // The fill is shifted one pixel right of the outline.
-                            ReactiveImage.Graphics.FillRectangle(Item.GetScheduleBrush(), X + 1, ReactiveImage.Height / 2, W, ReactiveImage.Height / 2);
+                            ReactiveImage.Graphics.FillRectangle(Item.GetScheduleBrush(), X, ReactiveImage.Height / 2, W, ReactiveImage.Height / 2);
                         }
                     }
                 }

@@ -252,7 +252,8 @@ namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.Specific
                 // arithmetic means the height is truncated to whole pixels.
                 DrawingBarTop = ReactiveImage.Height - ReactiveImage.Height * UsedInMB / TotalSizeInMB;
                 DrawingBarHeight = (ReactiveImage.Height * UsedInMB) / TotalSizeInMB;
-                ReactiveImage.Graphics.FillRectangle(new SolidBrush(Color.FromArgb(128, Color.Gray)), DrawingBarStart, DrawingBarTop, DrawingBarWidth, DrawingBarHeight);
+                using (var UsedBrush = new SolidBrush(Color.FromArgb(128, Color.Gray)))
+                    ReactiveImage.Graphics.FillRectangle(UsedBrush, DrawingBarStart, DrawingBarTop, DrawingBarWidth, DrawingBarHeight);
             }
 
             // Header rows draw a full-height bar with a one-pixel margin, ignoring the ratio;
@@ -262,7 +263,8 @@ namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.Specific
 
             if (DrawingBarWidth > 0.1 && DrawingBarHeight > 0.1)
             {
-                ReactiveImage.Graphics.FillRectangle(new SolidBrush(GetScheduleColor()), new RectangleF(DrawingBarStart, DrawingBarTop, DrawingBarWidth, DrawingBarHeight));
+                using (var BarBrush = new SolidBrush(GetScheduleColor()))
+                    ReactiveImage.Graphics.FillRectangle(BarBrush, new RectangleF(DrawingBarStart, DrawingBarTop, DrawingBarWidth, DrawingBarHeight));
             }
             // The clickable area covers the full row height regardless of the bar height drawn.
             ReactiveImage.ReactiveMap.Register((int)DrawingBarStart, 0, (int)DrawingBarWidth, ReactiveImage.Height, GetScheduleReactiveItem(DrawingContext));

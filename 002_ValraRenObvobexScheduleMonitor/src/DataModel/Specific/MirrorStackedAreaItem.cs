@@ -91,7 +91,8 @@ namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.Specific
                     // Bottom still moves below, so the bands after them keep their place.
                     if (PaintingWidth > 0.1 && PaintingHeight > 0.1)
                     {
-                        ReactiveImage.Graphics.FillRectangle(new SolidBrush(LegendSeriesColor.GetColor(KVP.Value)), new RectangleF(PaintingStart, Bottom - PaintingHeight, PaintingWidth, PaintingHeight));
+                        using (var BandBrush = new SolidBrush(LegendSeriesColor.GetColor(KVP.Value)))
+                            ReactiveImage.Graphics.FillRectangle(BandBrush, new RectangleF(PaintingStart, Bottom - PaintingHeight, PaintingWidth, PaintingHeight));
                         // Only the Y span is recorded. Hit testing ignores X because all bands of
                         // this item share one column.
                         _LastDisplayItemsLocations.Add(new Tuple<float, float, string>(Bottom - PaintingHeight, Bottom, KVP.Key));
@@ -113,7 +114,8 @@ namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.Specific
                     float PaintingHeight = (float)(KVP.Value * ReactiveImage.Height / 2 / (LegendUnderWater.MaxValue - LegendUnderWater.MinValue));
                     if (PaintingWidth > 0.1 && PaintingHeight > 0.1)
                     {
-                        ReactiveImage.Graphics.FillRectangle(new SolidBrush(LegendSeriesColor.GetColor(KVP.Value)), new RectangleF(PaintingStart, Top, PaintingWidth, PaintingHeight));
+                        using (var BandBrush = new SolidBrush(LegendSeriesColor.GetColor(KVP.Value)))
+                            ReactiveImage.Graphics.FillRectangle(BandBrush, new RectangleF(PaintingStart, Top, PaintingWidth, PaintingHeight));
                         _LastDisplayItemsLocations.Add(new Tuple<float, float, string>(Top, Top + PaintingHeight, KVP.Key));
                     }
                     Top += PaintingHeight;

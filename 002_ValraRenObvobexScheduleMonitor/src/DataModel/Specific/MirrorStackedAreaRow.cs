@@ -160,6 +160,9 @@ namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.Specific
 
                 ReactiveImage.Graphics.DrawLine(Pen, LegendX, ReactiveImage.Height / 2, ReactiveImage.Width, ReactiveImage.Height / 2);
             }
+            Pen.Dispose();
+            Font.Dispose();
+            Brush.Dispose();
         }
 
         public override void PaintSchedule(ReactiveImage ReactiveImage, DrawingContext DrawingContext, bool RegisterBackgroundRow, bool IsPaintingForParent)
@@ -180,6 +183,7 @@ namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.Specific
                     ReactiveImage.Graphics.DrawLine(MyBlackPen64, 0, Y, ReactiveImage.Width, Y);
                 }
             }
+            MyBlackPen64.Dispose();
             base.PaintSchedule(ReactiveImage, DrawingContext, RegisterBackgroundRow, IsPaintingForParent);
         }
 

@@ -126,9 +126,9 @@ namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.Specific
             // clickable area on the timeline.
             if (MaxServerMemoryInMB == 0)
                 return;
-            // The ratio is clamped to [0, 100] rather than [0, 1], so a request larger than max
-            // server memory can give a bar taller than the image.
-            var MemoryRatio = Math.Min(100.0, Math.Max(0.0, (double)MemoryGrantRequestedMemoryInMB / MaxServerMemoryInMB));
+            // The ratio is clamped to [0, 1], so a request larger than max server memory fills the
+            // row and no more.
+            var MemoryRatio = Math.Min(1.0, Math.Max(0.0, (double)MemoryGrantRequestedMemoryInMB / MaxServerMemoryInMB));
 
             long FrameMilliseconds;
             DateTime FrameStart, RunStart;
@@ -161,7 +161,8 @@ namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.Specific
             {
                 ///green thin bar on the entire height
                 if ((W > 0.1) && (ReactiveImage.Height > 2))
-                    ReactiveImage.Graphics.FillRectangle(new SolidBrush(GetScheduleColor()), new RectangleF(X, 1, W, ReactiveImage.Height - 2));
+                    using (var BarBrush = new SolidBrush(GetScheduleColor()))
+                        ReactiveImage.Graphics.FillRectangle(BarBrush, new RectangleF(X, 1, W, ReactiveImage.Height - 2));
             }
             else
             {
@@ -171,7 +172,8 @@ namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.Specific
                 // H = 10.
                 var H = (int)(ReactiveImage.Height * MemoryRatio);
                 if ((W > 0.1) && (H > 0.1))
-                    ReactiveImage.Graphics.FillRectangle(new SolidBrush(GetScheduleColor()), new RectangleF(X, Y, W, H));
+                    using (var BarBrush = new SolidBrush(GetScheduleColor()))
+                        ReactiveImage.Graphics.FillRectangle(BarBrush, new RectangleF(X, Y, W, H));
 
                 ///draw a line at ratio [Max Used Memory] / [Max Server Memory]
                 var MaxUsedRatio = (double)MemoryGrantMaxUsedMemoryInMB / MaxServerMemoryInMB;
@@ -179,13 +181,15 @@ namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.Specific
                 // above the top of the image.
                 var MaxUsedY = (int)(ReactiveImage.Height - ReactiveImage.Height * MaxUsedRatio);
                 if (W > 0.1)
-                    ReactiveImage.Graphics.DrawLine(new Pen(Color.Black), X, MaxUsedY, X + W, MaxUsedY);
+                    using (var MaxUsedPen = new Pen(Color.Black))
+                        ReactiveImage.Graphics.DrawLine(MaxUsedPen, X, MaxUsedY, X + W, MaxUsedY);
 
                 ///draw a line at ratio [Used Memory] / [Max Server Memory]
                 var UsedRatio = (double)MemoryGrantUsedMemoryInMB / MaxServerMemoryInMB;
                 var UsedY = (int)(ReactiveImage.Height - ReactiveImage.Height * UsedRatio);
                 if (W > 0.1)
-                    ReactiveImage.Graphics.DrawLine(new Pen(Color.Gray), X, UsedY, X + W, UsedY);
+                    using (var UsedPen = new Pen(Color.Gray))
+                        ReactiveImage.Graphics.DrawLine(UsedPen, X, UsedY, X + W, UsedY);
 
                 ///draw horizontal lines at the aggregated ticks levels
                 if (Row is StackedAreaRow)
@@ -194,9 +198,9 @@ namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.Specific
                     var Ticks = (Row as StackedAreaRow).Ticks;
                     if (Ticks != null)
                     {
-                        var PenRowSeparator = new Pen(Color.FromArgb(64, Color.Black));
-                        foreach (int Tick in Ticks.Values)
-                            ReactiveImage.Graphics.DrawLine(PenRowSeparator, X, Tick, X + W, Tick);
+                        using (var PenRowSeparator = new Pen(Color.FromArgb(64, Color.Black)))
+                            foreach (int Tick in Ticks.Values)
+                                ReactiveImage.Graphics.DrawLine(PenRowSeparator, X, Tick, X + W, Tick);
                     }
                 }
             }

@@ -126,7 +126,8 @@ namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.Specific
                 // still raise the stack below.
                 if (W > 0.1 && H > 0.1)
                 {
-                    ReactiveImage.Graphics.FillRectangle(new SolidBrush(Color.GetColor(Pair.Value)), new RectangleF(X, Y - H, W, H));
+                    using (var BandBrush = new SolidBrush(Color.GetColor(Pair.Value)))
+                        ReactiveImage.Graphics.FillRectangle(BandBrush, new RectangleF(X, Y - H, W, H));
                     _LastDisplayItemsLocations.Add(new Tuple<float, float, string>(Y - H, Y, Pair.Key));
                 }
 

@@ -81,6 +81,9 @@ namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.Specific
                 ReactiveImage.Graphics.DrawLine(pen, ReactiveImage.Width - 12, tick.Value, ReactiveImage.Width, tick.Value);
                 ReactiveImage.Graphics.DrawString(valueString, font, brush, ReactiveImage.Width - 18 - valueString.Length * 6, tick.Value - 2);
             }
+            pen.Dispose();
+            font.Dispose();
+            brush.Dispose();
         }
 
         /// <summary>
@@ -96,6 +99,7 @@ namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.Specific
                     ReactiveImage.Graphics.DrawLine(pen, 0, tick, ReactiveImage.Width, tick);
                 }
             }
+            pen.Dispose();
             base.PaintSchedule(ReactiveImage, DrawingContext, RegisterBackgroundRow, IsPaintingForParent);
         }
 
