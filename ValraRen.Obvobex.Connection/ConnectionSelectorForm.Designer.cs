@@ -22,7 +22,7 @@ namespace ValraRen.Obvobex.Connection
 		private void InitializeComponent()
 		{
 			SaveButton = new System.Windows.Forms.Button();
-			CancelPlanButton = new System.Windows.Forms.Button();
+			CancelSelectionButton = new System.Windows.Forms.Button();
 			ConnectionLabel = new System.Windows.Forms.Label();
 			CreateNewDatabaseButton = new System.Windows.Forms.Button();
 			DatabaseConnectionComboBox = new System.Windows.Forms.ComboBox();
@@ -42,16 +42,16 @@ namespace ValraRen.Obvobex.Connection
 			SaveButton.UseVisualStyleBackColor = true;
 			SaveButton.Click += new System.EventHandler(SaveButton_Click);
 			// 
-			// CancelPlanButton
+			// CancelSelectionButton
 			// 
-			CancelPlanButton.DialogResult = System.Windows.Forms.DialogResult.Cancel;
-			CancelPlanButton.Location = new System.Drawing.Point(309, 165);
-			CancelPlanButton.Name = "CancelPlanButton";
-			CancelPlanButton.Size = new System.Drawing.Size(75, 23);
-			CancelPlanButton.TabIndex = 7;
-			CancelPlanButton.Text = "Cancel";
-			CancelPlanButton.UseVisualStyleBackColor = true;
-			CancelPlanButton.Click += new System.EventHandler(CancelPlanButton_Click);
+			CancelSelectionButton.DialogResult = System.Windows.Forms.DialogResult.Cancel;
+			CancelSelectionButton.Location = new System.Drawing.Point(309, 165);
+			CancelSelectionButton.Name = "CancelSelectionButton";
+			CancelSelectionButton.Size = new System.Drawing.Size(75, 23);
+			CancelSelectionButton.TabIndex = 7;
+			CancelSelectionButton.Text = "Cancel";
+			CancelSelectionButton.UseVisualStyleBackColor = true;
+			CancelSelectionButton.Click += new System.EventHandler(CancelSelectionButton_Click);
 			// 
 			// ConnectionLabel
 			// 
@@ -128,7 +128,7 @@ namespace ValraRen.Obvobex.Connection
 			AcceptButton = SaveButton;
 			AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
 			AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-			CancelButton = CancelPlanButton;
+			CancelButton = CancelSelectionButton;
 			ClientSize = new System.Drawing.Size(396, 224);
 			Controls.Add(CurrentConnectionStringTextBox);
 			Controls.Add(CurrentConnectionStringLabel);
@@ -137,7 +137,7 @@ namespace ValraRen.Obvobex.Connection
 			Controls.Add(DatabaseConnectionComboBox);
 			Controls.Add(CreateNewDatabaseButton);
 			Controls.Add(ConnectionLabel);
-			Controls.Add(CancelPlanButton);
+			Controls.Add(CancelSelectionButton);
 			Controls.Add(SaveButton);
 			FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedSingle;
 			MaximizeBox = false;
@@ -147,13 +147,13 @@ namespace ValraRen.Obvobex.Connection
 			ShowInTaskbar = false;
 			StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
 			Text = "Select Connection...";
-			Load += new System.EventHandler(this.PlanConfigurationWindow_Load);
+			Load += new System.EventHandler(this.ConnectionSelectorForm_Load);
 			ResumeLayout(false);
 			PerformLayout();
 		}
 
 		private System.Windows.Forms.Button SaveButton;
-		private System.Windows.Forms.Button CancelPlanButton;
+		private System.Windows.Forms.Button CancelSelectionButton;
 		private System.Windows.Forms.Label ConnectionLabel;
 		private System.Windows.Forms.Button CreateNewDatabaseButton;
 		private System.Windows.Forms.ComboBox DatabaseConnectionComboBox;

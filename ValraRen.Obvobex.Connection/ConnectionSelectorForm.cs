@@ -29,7 +29,7 @@ namespace ValraRen.Obvobex.Connection
 			DialogResult = DialogResult.Cancel;
 		}
 
-		private void PlanConfigurationWindow_Load(object sender, EventArgs e)
+		private void ConnectionSelectorForm_Load(object sender, EventArgs e)
 		{
 			DatabaseConnectionComboBox.Items.Clear();
 			DatabaseConnectionComboBox.DisplayMember = "Name";
@@ -51,7 +51,7 @@ namespace ValraRen.Obvobex.Connection
 			DatabaseConnectionComboBox_SelectedIndexChanged(sender, e);
 		}
 
-		private void CancelPlanButton_Click(object sender, EventArgs e)
+		private void CancelSelectionButton_Click(object sender, EventArgs e)
 		{
 			DialogResult = DialogResult.Cancel;
 			Close();
@@ -79,7 +79,7 @@ namespace ValraRen.Obvobex.Connection
 				// Reloading builds new items, so the saved entry is found again by Name rather
 				// than by reference. If several items share the name, the last match stays
 				// selected.
-				PlanConfigurationWindow_Load(sender, e);
+				ConnectionSelectorForm_Load(sender, e);
 				for (int i = 0; i < DatabaseConnectionComboBox.Items.Count; i++)
 				{
 					if (((DatabaseConnection)DatabaseConnectionComboBox.Items[i]).Name.Equals(databaseConnectionForm.DatabaseConnection.Name))
@@ -106,7 +106,7 @@ namespace ValraRen.Obvobex.Connection
 					}
 					// The list is reloaded even if Delete threw, so it shows what the registry now
 					// holds.
-					PlanConfigurationWindow_Load(sender, e);
+					ConnectionSelectorForm_Load(sender, e);
 				}
 			}
 		}
@@ -119,7 +119,7 @@ namespace ValraRen.Obvobex.Connection
 				if (databaseConnectionForm.ShowDialog(this) == DialogResult.OK)
 				{
 					databaseConnectionForm.DatabaseConnection.PushToRegistry();
-					PlanConfigurationWindow_Load(sender, e);
+					ConnectionSelectorForm_Load(sender, e);
 					for (int i = 0; i < DatabaseConnectionComboBox.Items.Count; i++)
 					{
 						if (((DatabaseConnection)DatabaseConnectionComboBox.Items[i]).Name.Equals(databaseConnectionForm.DatabaseConnection.Name))

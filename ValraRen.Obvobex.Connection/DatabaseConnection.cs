@@ -227,18 +227,18 @@ namespace ValraRen.Obvobex.Connection
         /// failures propagate as exceptions, after the connection is disposed.
         /// </summary>
         public IDbConnection GetConnection() {
-            IDbConnection Temp = new SqlConnection(this.GetConnectionString(false));
-            try { Temp.Open(); } catch { Temp.Dispose(); throw; }
-            return Temp;
+            IDbConnection Connection = new SqlConnection(this.GetConnectionString(false));
+            try { Connection.Open(); } catch { Connection.Dispose(); throw; }
+            return Connection;
         }
 
         public IDbConnection GetConnection(string DatabaseName) {
             if (string.IsNullOrEmpty(DatabaseName)) {
                 return GetConnection();
             } else {
-                IDbConnection Temp = new SqlConnection(this.GetConnectionString(false, DatabaseName));
-                try { Temp.Open(); } catch { Temp.Dispose(); throw; }
-                return Temp;
+                IDbConnection Connection = new SqlConnection(this.GetConnectionString(false, DatabaseName));
+                try { Connection.Open(); } catch { Connection.Dispose(); throw; }
+                return Connection;
             }
         }
 
@@ -256,9 +256,9 @@ namespace ValraRen.Obvobex.Connection
         private static RegistryKey GetRegistryDatabaseConnectionKey() {
             // Each level is created if absent and then reopened writable, because the key returned
             // by CreateSubKey is discarded.
-            RegistryKey TempProgram = Registry.CurrentUser.OpenSubKey("Software", true);
-            TempProgram.CreateSubKey("ValraRen");
-            RegistryKey TempValraRen = TempProgram.OpenSubKey("ValraRen", true);
+            RegistryKey TempSoftware = Registry.CurrentUser.OpenSubKey("Software", true);
+            TempSoftware.CreateSubKey("ValraRen");
+            RegistryKey TempValraRen = TempSoftware.OpenSubKey("ValraRen", true);
             TempValraRen.CreateSubKey("Obvobex");
             RegistryKey TempObvobex = TempValraRen.OpenSubKey("Obvobex", true);
             TempObvobex.CreateSubKey("DatabaseConnections");
@@ -294,10 +294,10 @@ namespace ValraRen.Obvobex.Connection
         /// </summary>
         public void SetAsLastUsedInRegistry() {
             if (IsVolatile) return;
-            RegistryKey TempObvobex = GetRegistryDatabaseConnectionKey();
+            RegistryKey ConnectionRegistryKeys = GetRegistryDatabaseConnectionKey();
             // LastUsed is stored as a value on the DatabaseConnections key itself, next to the
             // connection subkeys.
-            TempObvobex.SetValue("LastUsed", this._RegistryName, RegistryValueKind.String);
+            ConnectionRegistryKeys.SetValue("LastUsed", this._RegistryName, RegistryValueKind.String);
         }
 
         /// <summary>
