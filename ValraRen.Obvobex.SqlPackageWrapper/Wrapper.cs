@@ -142,7 +142,7 @@ namespace ValraRen.Obvobex.SqlPackageWrapper
                 // unset; the using block below disposes it after the wait.
                 _OutputWaitHandle = new AutoResetEvent(false);
 
-                using (var outputWaitHandle = _OutputWaitHandle)
+                using (_OutputWaitHandle)
                 {
                     p.OutputDataReceived += DataReceivedEventHandler;
                     p.ErrorDataReceived += ErrorDataReceivedEventHandler;
@@ -162,7 +162,7 @@ namespace ValraRen.Obvobex.SqlPackageWrapper
                     {
                         throw new Exception($"SqlPackage exit code is {p.ExitCode}");
                     }
-                };
+                }
             }
         }
 
@@ -215,15 +215,15 @@ namespace ValraRen.Obvobex.SqlPackageWrapper
             }
 
             // Clear uncessessary line ending for this execution
-            string _CurrentOutputData = e.Data.Replace("\r", "").Replace("\n", "");
+            string CurrentOutputData = e.Data.Replace("\r", "").Replace("\n", "");
 
             // Ignore blank line
-            if (string.IsNullOrEmpty(_CurrentOutputData))
+            if (string.IsNullOrEmpty(CurrentOutputData))
             {
                 return;
             }
 
-            OutputLineReceived?.Invoke(this, new OutputLineReceivedEventArgs() { OutputLine = _CurrentOutputData });
+            OutputLineReceived?.Invoke(this, new OutputLineReceivedEventArgs() { OutputLine = CurrentOutputData });
         }
 
         private static StringBuilder MultiRowBuffer = new StringBuilder();
