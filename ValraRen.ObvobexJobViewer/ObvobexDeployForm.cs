@@ -71,10 +71,10 @@ namespace ValraRen.ObvobexJobViewer
             // called directly to sync the run-login textbox.
             JobRunLoginCheckBox.Checked = false;
             JobRunLoginCheckBox_CheckedChanged(sender, e);
-            EnableMenuItems();
+            CheckParameters();
         }
 
-        private void EnableMenuItems()
+        private void CheckParameters()
         {
             // check parameters
             bool scheduleFrequencyOK = true;
@@ -130,7 +130,7 @@ namespace ValraRen.ObvobexJobViewer
 
         private void TargetDatabaseComboBox_TextChanged(object sender, EventArgs e)
         {
-            EnableMenuItems();
+            CheckParameters();
         }
 
         private void DeployButton_Click(object sender, EventArgs e)
@@ -173,7 +173,7 @@ namespace ValraRen.ObvobexJobViewer
                                     // description needs no further doubling.
                                     string scheduleName = Convert.ToString(row.Cells[ScheduleColumn.Index].Value).Replace("'", "''");
                                     string jobName = Convert.ToString(row.Cells[JobNameColumn.Index].Value).Replace("'", "''");
-                                    string jobCategoy = Convert.ToString(row.Cells[JobCategoryColumn.Index].Value).Replace("'", "''");
+                                    string jobCategory = Convert.ToString(row.Cells[JobCategoryColumn.Index].Value).Replace("'", "''");
                                     string spName = Convert.ToString(row.Cells[StoredProcedureColumn.Index].Value);
                                     int frequency = Convert.ToInt32(row.Cells[FrequencyColumn.Index].Value);
                                     string jobDescription = string.Format("This job is part of Obvobex monitoring suite, it takes snapshots of {0}", scheduleName);
@@ -216,7 +216,7 @@ EXEC schedule.FinalizeJob @JobId=@JobId
                                     // spName, the database name and the owner login are doubled
                                     // here, not where they are read.
                                     string createScheduleSql = string.Format(template,
-                                        jobName, jobCategoy, jobDescription, spName.Replace("'", "''"), TargetDatabaseName.Replace("'", "''"), AgentLogin.Replace("'", "''"), frequency, dbUserName);
+                                        jobName, jobCategory, jobDescription, spName.Replace("'", "''"), TargetDatabaseName.Replace("'", "''"), AgentLogin.Replace("'", "''"), frequency, dbUserName);
                                     Helper.ExecuteNonQuery(db, createScheduleSql);
 
                                 }
@@ -236,7 +236,7 @@ EXEC schedule.FinalizeJob @JobId=@JobId
                                     // enable all user interface
                                     this.Cursor = Cursors.Default;
                                     DeployButton.Enabled = ParametersGroupBox.Enabled = true;
-                                    EnableMenuItems();
+                                    CheckParameters();
                                 });
                             }
                             catch(InvalidOperationException) { }    // the form was closed meanwhile
@@ -301,12 +301,12 @@ EXEC schedule.FinalizeJob @JobId=@JobId
 
         private void ScheduleDataGridView_CellValueChanged(object sender, DataGridViewCellEventArgs e)
         {
-            EnableMenuItems();
+            CheckParameters();
         }
 
-        private void AgentLoginTextBox_TextChanged(object sender, EventArgs e)
+        private void JobOwnerLoginTextBox_TextChanged(object sender, EventArgs e)
         {
-            EnableMenuItems();
+            CheckParameters();
         }
 
         private void JobRunLoginCheckBox_CheckedChanged(object sender, EventArgs e)
@@ -551,7 +551,7 @@ EXEC schedule.FinalizeJob @JobId=@JobId
             this.JobOwnerLoginTextBox.Name = "JobOwnerLoginTextBox";
             this.JobOwnerLoginTextBox.Size = new Size(200, 20);
             this.JobOwnerLoginTextBox.TabIndex = 6;
-            this.JobOwnerLoginTextBox.TextChanged += new EventHandler(this.AgentLoginTextBox_TextChanged);
+            this.JobOwnerLoginTextBox.TextChanged += new EventHandler(this.JobOwnerLoginTextBox_TextChanged);
             // 
             // JobOwnerLoginLabel
             // 
