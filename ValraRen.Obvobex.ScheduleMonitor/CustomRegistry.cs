@@ -20,13 +20,13 @@ namespace ValraRen.Obvobex.ScheduleMonitor
         /// </summary>
         private static RegistryKey GetRegistryKey()
         {
-            RegistryKey RRootKeyx86 = Registry.CurrentUser.OpenSubKey(@"Software", true);
-            RRootKeyx86.CreateSubKey("ValraRen");
-            RegistryKey RKey1 = RRootKeyx86.OpenSubKey(@"ValraRen", true);
-            RKey1.CreateSubKey("Obvobex");
-            RegistryKey RKey2 = RKey1.OpenSubKey("Obvobex", true);
-            RKey2.CreateSubKey("JobViewer");
-            return RKey2.OpenSubKey("JobViewer", true);
+            RegistryKey SoftwareKey = Registry.CurrentUser.OpenSubKey(@"Software", true);
+            SoftwareKey.CreateSubKey("ValraRen");
+            RegistryKey ValraRenKey = SoftwareKey.OpenSubKey(@"ValraRen", true);
+            ValraRenKey.CreateSubKey("Obvobex");
+            RegistryKey ObvobexKey = ValraRenKey.OpenSubKey("Obvobex", true);
+            ObvobexKey.CreateSubKey("JobViewer");
+            return ObvobexKey.OpenSubKey("JobViewer", true);
         }
 
         #endregion
