@@ -106,11 +106,10 @@ namespace ValraRen.Obvobex.ScheduleMonitor
 
 		public bool PreFilterMessage(ref Message m)
 		{
-			// 522 is 0x020A, WM_MOUSEWHEEL. Only consumed while the overlay is visible and the
-			// parent is active, so wheel input in other forms is not affected.
-			if (this.Visible && m.Msg == 522 && Form.ActiveForm == _ParentForm)
+			// Only consumed while the overlay is visible and the parent is active, so wheel input
+			// in other forms is not affected.
+			if (this.Visible && m.Msg == Constants.WM_MOUSEWHEEL && Form.ActiveForm == _ParentForm)
 			{
-				// WM_MOUSEWHEEL
 				int move = GetWheelDeltaWParam((int)(long)m.WParam);
 				this.OnMouseWheel(new MouseEventArgs(MouseButtons.None, 0, 0, 0, move));
 				return true;

@@ -127,7 +127,7 @@ WHERE DATEADD(HOUR, @utc_adjustment, CONVERT(XML, event_data).value('(event/@tim
                                     var LogDate = Convert.ToDateTime(Reader[0]);
                                     var LogText = Convert.ToString(Reader[1]);
 
-                                    var EventName = (string)null;
+                                    string EventName = null;
                                     // Events with no known group_id fall under a group shown as
                                     // "???".
                                     var EventGroupName = "???";
