@@ -69,12 +69,12 @@ namespace ValraRen.Obvobex.ScheduleMonitor
         public virtual void PaintTitle(ReactivePictureBox ScheduleTitleTimeLineBox, ReactivePictureBox HeaderTitleTimeLineBox)
         {
             Font _FFont = new Font("Segoe UI", 8.25F, FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)));
-            Pen _0Pen = new Pen(Color.Gray);
-            Pen _30Pen = new Pen(Color.Black);
-            Pen _P30Pen = new Pen(Color.Gray);
-            Pen _P15Pen = new Pen(Color.Silver);
-            Pen _P5Pen = new Pen(Color.LightGray);
-            Pen _P1Pen = new Pen(Color.WhiteSmoke);
+            Pen _BottomLinePen = new Pen(Color.Gray);
+            Pen _HourPen = new Pen(Color.Black);
+            Pen _HalfHourPen = new Pen(Color.Gray);
+            Pen _QuarterPen = new Pen(Color.Silver);
+            Pen _FiveMinutesPen = new Pen(Color.LightGray);
+            Pen _MinutePen = new Pen(Color.WhiteSmoke);
 
             if (_DrawingContext.ScheduleType != ScheduleType.History)
             {
@@ -104,14 +104,14 @@ namespace ValraRen.Obvobex.ScheduleMonitor
                 }
             }
 
-            HeaderTitleTimeLineBox.PaintingImage.Graphics.DrawLine(_0Pen, 0, 2 * _DrawingContext.RowHeaderHeight - 1, HeaderTitleTimeLineBox.PaintingImage.Width, 2 * _DrawingContext.RowHeaderHeight - 1);
-            ScheduleTitleTimeLineBox.PaintingImage.Graphics.DrawLine(_0Pen, 0, 2 * _DrawingContext.RowHeaderHeight - 1, ScheduleTitleTimeLineBox.PaintingImage.Width, 2 * _DrawingContext.RowHeaderHeight - 1);
+            HeaderTitleTimeLineBox.PaintingImage.Graphics.DrawLine(_BottomLinePen, 0, 2 * _DrawingContext.RowHeaderHeight - 1, HeaderTitleTimeLineBox.PaintingImage.Width, 2 * _DrawingContext.RowHeaderHeight - 1);
+            ScheduleTitleTimeLineBox.PaintingImage.Graphics.DrawLine(_BottomLinePen, 0, 2 * _DrawingContext.RowHeaderHeight - 1, ScheduleTitleTimeLineBox.PaintingImage.Width, 2 * _DrawingContext.RowHeaderHeight - 1);
 
             for (DateTime _D = _StartIterator; _D < _EndIterator; _D = _D.AddMinutes(_MinuteIncrement))
             {
                 // Pen strength follows minute rank: hour, half hour, quarter, five minutes, then
                 // single minutes.
-                Pen _Pen = _D.Minute == 0 ? _30Pen : _D.Minute == 30 ? _P30Pen : _D.Minute % 30 == 15 ? _P15Pen : _D.Minute % 5 == 0 ? _P5Pen : _P1Pen;
+                Pen _Pen = _D.Minute == 0 ? _HourPen : _D.Minute == 30 ? _HalfHourPen : _D.Minute % 30 == 15 ? _QuarterPen : _D.Minute % 5 == 0 ? _FiveMinutesPen : _MinutePen;
                 var _Position = (int)((_D - _StartFrame).TotalSeconds * _Width / _FrameTotalSeconds);
                 // Midnight lines start at the top row, hour lines at the second row; others are
                 // not drawn in the title.
@@ -166,28 +166,28 @@ namespace ValraRen.Obvobex.ScheduleMonitor
                 }
             }
             _FFont.Dispose();
-            foreach (Pen _Disposed in new[] { _0Pen, _30Pen, _P30Pen, _P15Pen, _P5Pen, _P1Pen })
+            foreach (Pen _Disposed in new[] { _BottomLinePen, _HourPen, _HalfHourPen, _QuarterPen, _FiveMinutesPen, _MinutePen })
                 _Disposed.Dispose();
         }
 
         public virtual void PaintSchedule(ReactiveImage ReactiveImage)
         {
-            Pen _30Pen = new Pen(Color.Black);
-            Pen _P30Pen = new Pen(Color.Gray);
-            Pen _P15Pen = new Pen(Color.Silver);
-            Pen _P5Pen = new Pen(Color.LightGray);
-            Pen _P1Pen = new Pen(Color.WhiteSmoke);
+            Pen _HourPen = new Pen(Color.Black);
+            Pen _HalfHourPen = new Pen(Color.Gray);
+            Pen _QuarterPen = new Pen(Color.Silver);
+            Pen _FiveMinutesPen = new Pen(Color.LightGray);
+            Pen _MinutePen = new Pen(Color.WhiteSmoke);
 
             for (DateTime _D = _StartIterator; _D < _EndIterator; _D = _D.AddMinutes(_MinuteIncrement))
             {
                 // Same pen and position rules as the title, so body lines line up with the header
                 // ticks.
                 var _Position = (int)((_D - _StartFrame).TotalSeconds * _Width / _FrameTotalSeconds);
-                Pen _Pen = _D.Minute == 0 ? _30Pen : _D.Minute == 30 ? _P30Pen : _D.Minute % 30 == 15 ? _P15Pen : _D.Minute % 5 == 0 ? _P5Pen : _P1Pen;
+                Pen _Pen = _D.Minute == 0 ? _HourPen : _D.Minute == 30 ? _HalfHourPen : _D.Minute % 30 == 15 ? _QuarterPen : _D.Minute % 5 == 0 ? _FiveMinutesPen : _MinutePen;
 
                 ReactiveImage.Graphics.DrawLine(_Pen, new Point(_Position, 0), new Point(_Position, ReactiveImage.Height));
             }
-            foreach (Pen _Disposed in new[] { _30Pen, _P30Pen, _P15Pen, _P5Pen, _P1Pen })
+            foreach (Pen _Disposed in new[] { _HourPen, _HalfHourPen, _QuarterPen, _FiveMinutesPen, _MinutePen })
                 _Disposed.Dispose();
         }
     }
