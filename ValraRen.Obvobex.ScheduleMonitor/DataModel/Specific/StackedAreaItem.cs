@@ -191,7 +191,7 @@ namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.Specific
                         C.B);
             }
             // Without a legend the values are shown as plain text, so the widest of those is used.
-            int Width2 = Legend == null ? Values.Values.Select(v => v.ToString().Length).DefaultIfEmpty().Max() : Legend.FormatDouble(MaxValue).Length;
+            int ValueWidth = Legend == null ? Values.Values.Select(v => v.ToString().Length).DefaultIfEmpty().Max() : Legend.FormatDouble(MaxValue).Length;
 
             Result.Append(@"}{\*\generator Msftedit 5.41.21.2510;}\viewkind4\uc1\pard\sa200\sl276\slmult1\lang12\f0\fs16 ");
 
@@ -212,7 +212,7 @@ namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.Specific
                     , n
                     , Row.Key
                     , new string(' ', Width + 1 - Row.Key.Length)
-                    , new string(' ', Width2 + 1 - Value.Length)
+                    , new string(' ', ValueWidth + 1 - Value.Length)
                     , Value
                     , Legend != null && !string.IsNullOrEmpty(Legend.Unit) ? Legend.Unit : string.Empty
                     , HighLight ? @"\b " : string.Empty

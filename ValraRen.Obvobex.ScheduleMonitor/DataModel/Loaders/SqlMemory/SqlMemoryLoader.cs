@@ -321,7 +321,7 @@ ORDER BY 1, 2
 							// counter's previous sample. For example, 600 compilations over 60 s
 							// is 10/sec. When the elapsed time is missing or zero, the value is
 							// NULL rather than a division by zero.
-							StackedAreaRow row_Compilations2 = ReadStackedArea(conn, row_Compilations ?? HeaderRow, "Compilations", "Compilations",
+							StackedAreaRow row_CompilationsPerSec = ReadStackedArea(conn, row_Compilations ?? HeaderRow, "Compilations", "Compilations",
 								string.Format(@"
 SELECT
 	pc.FlashDate,
@@ -344,16 +344,16 @@ ORDER BY 1, 2
 								, _MonitoringDatabase) //format
 							, 1.0, true, "/sec", null);
 
-							if (row_Compilations2 != null && row_Compilations2.Legend != null && row_Compilations2.Legend.Series != null)
+							if (row_CompilationsPerSec != null && row_CompilationsPerSec.Legend != null && row_CompilationsPerSec.Legend.Series != null)
 							{
-								if (row_Compilations2.Legend.Series.ContainsKey("SQL Compilations/sec"))
+								if (row_CompilationsPerSec.Legend.Series.ContainsKey("SQL Compilations/sec"))
 								{
-									row_Compilations2.Legend.Series["SQL Compilations/sec"] = new LegendSeriesSolidColor(Color.FromArgb(192, Color.Coral));
+									row_CompilationsPerSec.Legend.Series["SQL Compilations/sec"] = new LegendSeriesSolidColor(Color.FromArgb(192, Color.Coral));
 								}
 
-								if (row_Compilations2.Legend.Series.ContainsKey("SQL Re-Compilations/sec"))
+								if (row_CompilationsPerSec.Legend.Series.ContainsKey("SQL Re-Compilations/sec"))
 								{
-									row_Compilations2.Legend.Series["SQL Re-Compilations/sec"] = new LegendSeriesSolidColor(Color.FromArgb(192, Color.Purple));
+									row_CompilationsPerSec.Legend.Series["SQL Re-Compilations/sec"] = new LegendSeriesSolidColor(Color.FromArgb(192, Color.Purple));
 								}
 							}
 
@@ -654,8 +654,8 @@ GROUP BY rqh.FlashDate
 						DateTime flashDate = Convert.ToDateTime(rd[0]);
 						// A missing series name becomes an empty string so it can still serve as a
 						// dictionary key.
-						string value_1 = Convert.ToString(rd[1]) ?? string.Empty;
-						double value_2 = Convert.ToDouble(rd[2]);
+						string seriesName = Convert.ToString(rd[1]) ?? string.Empty;
+						double value = Convert.ToDouble(rd[2]);
 
 						if (stackedArea == null)
 						{
@@ -707,10 +707,10 @@ GROUP BY rqh.FlashDate
 						// If a series name appears twice at the same timestamp, only the first
 						// value is stored. A series is registered in the legend the first time it
 						// is seen.
-						if (!stackedAreaItem.Values.ContainsKey(value_1))
+						if (!stackedAreaItem.Values.ContainsKey(seriesName))
 						{
-							legend.AddNewSeries(value_1);
-							stackedAreaItem.Values.Add(value_1, value_2);
+							legend.AddNewSeries(seriesName);
+							stackedAreaItem.Values.Add(seriesName, value);
 							legend.UpdateMinMax(stackedAreaItem);
 						}
 
