@@ -76,7 +76,7 @@ namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.Loaders
         /// Read by LoadSsis and JoinAgentAndSsis. When split by day, SSIS starts only after this
         /// thread is joined, so the field is set by then.
         /// </summary>
-        private Agent.AgentLoader _AL;
+        private Agent.AgentLoader _AgentLoader;
 
         /// <summary>
         /// Unused label kept beside the task definition for the merge step.
@@ -203,7 +203,7 @@ namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.Loaders
                     tesseractThread.Join();
                     novitchokThread.Join();
                     talendThread.Join();
-                    // Started only after the agent thread is joined, so _AL and its
+                    // Started only after the agent thread is joined, so _AgentLoader and its
                     // step-to-package map are complete when LoadSsis reads them.
                     ssisThread.Start();
                     ssisThread.Join();
@@ -387,8 +387,8 @@ namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.Loaders
             {
                 if (CustomRegistry.IncludeAgent)
                 {
-                    _AL = new AgentLoader(_JobNameFilter, _SplitByDay);
-                    IDictionary<AbstractKey, Row> _AgentRows = _AL.Load(_DbConnection, _ExpandedMemory, _ExpectedTasks, _StartDate, _EndDate);
+                    _AgentLoader = new AgentLoader(_JobNameFilter, _SplitByDay);
+                    IDictionary<AbstractKey, Row> _AgentRows = _AgentLoader.Load(_DbConnection, _ExpandedMemory, _ExpectedTasks, _StartDate, _EndDate);
                     if (_AgentRows != null)
                     {
                         foreach (KeyValuePair<AbstractKey, Row> AgentRow in _AgentRows)
@@ -399,7 +399,7 @@ namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.Loaders
                 }
                 else
                 {
-                    _AL = null;
+                    _AgentLoader = null;
                 }
                 // Clears any orphan row from a previous call, since _Rows was replaced and the old
                 // row is no longer in it.
@@ -423,9 +423,9 @@ namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.Loaders
                     ICollection<SsisPackageKey> SsisPackageKeys = null;
                     // The package filter is used only when split by day. Otherwise null is passed,
                     // and the agent thread may still be running at this point.
-                    if (_SplitByDay && (_AL != null))
+                    if (_SplitByDay && (_AgentLoader != null))
                     {
-                        SsisPackageKeys = _AL.GetPackagesUsedBySteps();
+                        SsisPackageKeys = _AgentLoader.GetPackagesUsedBySteps();
                     }
                     SSIS.SsisLoader SsisPackageLoader = new SSIS.SsisLoader(_SplitByDay, SsisPackageKeys);
                     _SsisPackages = SsisPackageLoader.Load(_DbConnection, _ExpandedMemory, _ExpectedTasks, _StartDate, _EndDate);
@@ -725,9 +725,9 @@ namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.Loaders
                 foreach (Row SsisPackage in _SsisPackages.Values)
                 {
                     ICollection<Row> StepRows = null;
-                    if (_AL != null)
+                    if (_AgentLoader != null)
                     {
-                        StepRows = _AL.GetStepRowsUsingSsisPackage(SsisPackage.Key);
+                        StepRows = _AgentLoader.GetStepRowsUsingSsisPackage(SsisPackage.Key);
                     }
                     if (StepRows == null)
                     {
