@@ -388,10 +388,10 @@ namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.Loaders
                 if (CustomRegistry.IncludeAgent)
                 {
                     _AgentLoader = new AgentLoader(_JobNameFilter, _SplitByDay);
-                    IDictionary<AbstractKey, Row> _AgentRows = _AgentLoader.Load(_DbConnection, _ExpandedMemory, _ExpectedTasks, _StartDate, _EndDate);
-                    if (_AgentRows != null)
+                    IDictionary<AbstractKey, Row> AgentRows = _AgentLoader.Load(_DbConnection, _ExpandedMemory, _ExpectedTasks, _StartDate, _EndDate);
+                    if (AgentRows != null)
                     {
-                        foreach (KeyValuePair<AbstractKey, Row> AgentRow in _AgentRows)
+                        foreach (KeyValuePair<AbstractKey, Row> AgentRow in AgentRows)
                         {
                             _Rows.Add(AgentRow);
                         }
