@@ -37,12 +37,12 @@ namespace ValraRen.Obvobex.ScheduleMonitor
             this.ClientSize = new System.Drawing.Size(921, 517);
             this.Name = "HistoryForm";
             this.Text = "HistoryForm";
-            this.Activated += new System.EventHandler(this.ObvobexForm_Activated);
-            this.Deactivate += new System.EventHandler(this.ObvobexForm_Deactivate);
+            this.Activated += new System.EventHandler(this.HistoryForm_Activated);
+            this.Deactivate += new System.EventHandler(this.HistoryForm_Deactivate);
             this.Load += new System.EventHandler(this.HistoryForm_Load);
-            this.ResizeBegin += new System.EventHandler(this.ObvobexForm_ResizeBegin);
-            this.ResizeEnd += new System.EventHandler(this.ObvobexForm_ResizeEnd);
-            this.ClientSizeChanged += new System.EventHandler(this.ObvobexForm_ClientSizeChanged);
+            this.ResizeBegin += new System.EventHandler(this.HistoryForm_ResizeBegin);
+            this.ResizeEnd += new System.EventHandler(this.HistoryForm_ResizeEnd);
+            this.ClientSizeChanged += new System.EventHandler(this.HistoryForm_ClientSizeChanged);
             this.ResumeLayout(false);
 
         }

@@ -56,20 +56,20 @@ namespace ValraRen.Obvobex.ScheduleMonitor
             }
         }
 
-        private void ObvobexForm_Activated(Object sender, EventArgs e)
+        private void HistoryForm_Activated(Object sender, EventArgs e)
         {
             // Null before Load builds the control, or if building it there failed.
             if (this._ScheduleControl != null)
                 this._ScheduleControl.FormActivated(this);
         }
 
-        private void ObvobexForm_Deactivate(Object sender, EventArgs e)
+        private void HistoryForm_Deactivate(Object sender, EventArgs e)
         {
             if (this._ScheduleControl != null)
                 this._ScheduleControl.FormDeactivated(this);
         }
 
-        private void ObvobexForm_ClientSizeChanged(Object sender, EventArgs e)
+        private void HistoryForm_ClientSizeChanged(Object sender, EventArgs e)
         {
             if (this._IsLongRunningResize)
                 return;
@@ -78,12 +78,12 @@ namespace ValraRen.Obvobex.ScheduleMonitor
                 this._ScheduleControl.Resized(this);
         }
 
-        private void ObvobexForm_ResizeBegin(Object sender, EventArgs e)
+        private void HistoryForm_ResizeBegin(Object sender, EventArgs e)
         {
             this._IsLongRunningResize = true;
         }
 
-        private void ObvobexForm_ResizeEnd(Object sender, EventArgs e)
+        private void HistoryForm_ResizeEnd(Object sender, EventArgs e)
         {
             this._IsLongRunningResize = false;
 

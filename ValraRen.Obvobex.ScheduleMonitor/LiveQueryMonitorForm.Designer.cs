@@ -334,12 +334,12 @@ namespace ValraRen.Obvobex.ScheduleMonitor
 			this.Controls.Add(this.MenuPanel);
 			this.Name = "LiveQueryMonitorForm";
 			this.Text = "RunningQueriesForm";
-			this.Activated += new System.EventHandler(this.ObvobexForm_Activated);
-			this.Deactivate += new System.EventHandler(this.ObvobexForm_Deactivate);
+			this.Activated += new System.EventHandler(this.LiveQueryMonitorForm_Activated);
+			this.Deactivate += new System.EventHandler(this.LiveQueryMonitorForm_Deactivate);
 			this.Load += new System.EventHandler(this.RunningQueriesForm_Load);
-			this.ResizeBegin += new System.EventHandler(this.ObvobexForm_ResizeBegin);
-			this.ResizeEnd += new System.EventHandler(this.ObvobexForm_ResizeEnd);
-			this.ClientSizeChanged += new System.EventHandler(this.ObvobexForm_ClientSizeChanged);
+			this.ResizeBegin += new System.EventHandler(this.LiveQueryMonitorForm_ResizeBegin);
+			this.ResizeEnd += new System.EventHandler(this.LiveQueryMonitorForm_ResizeEnd);
+			this.ClientSizeChanged += new System.EventHandler(this.LiveQueryMonitorForm_ClientSizeChanged);
 			this.Resize += new System.EventHandler(this.RunningQueriesForm_Resize);
 			this.QuerySplitContainer.Panel2.ResumeLayout(false);
 			((System.ComponentModel.ISupportInitialize)(this.QuerySplitContainer)).EndInit();

@@ -165,7 +165,7 @@ namespace ValraRen.Obvobex.ScheduleMonitor
 			return _ScheduleControl != null && _ScheduleControl.ProcessCmdKey(ParentForm, ref Msg, KeyData);
 		}
 
-		private void ObvobexForm_Activated(object sender, EventArgs e)
+		private void LiveQueryMonitorForm_Activated(object sender, EventArgs e)
 		{
 			try
 			{
@@ -174,7 +174,7 @@ namespace ValraRen.Obvobex.ScheduleMonitor
 			catch (Exception) { }
 		}
 
-		private void ObvobexForm_Deactivate(object sender, EventArgs e)
+		private void LiveQueryMonitorForm_Deactivate(object sender, EventArgs e)
 		{
 			try
 			{
@@ -183,7 +183,7 @@ namespace ValraRen.Obvobex.ScheduleMonitor
 			catch (Exception) { }
 		}
 
-		private void ObvobexForm_ClientSizeChanged(object sender, EventArgs e)
+		private void LiveQueryMonitorForm_ClientSizeChanged(object sender, EventArgs e)
 		{
 			try
 			{
@@ -196,7 +196,7 @@ namespace ValraRen.Obvobex.ScheduleMonitor
 			catch (Exception) { }
 		}
 
-		private void ObvobexForm_ResizeBegin(object sender, EventArgs e)
+		private void LiveQueryMonitorForm_ResizeBegin(object sender, EventArgs e)
 		{
 			try
 			{
@@ -205,7 +205,7 @@ namespace ValraRen.Obvobex.ScheduleMonitor
 			catch (Exception) { }
 		}
 
-		private void ObvobexForm_ResizeEnd(object sender, EventArgs e)
+		private void LiveQueryMonitorForm_ResizeEnd(object sender, EventArgs e)
 		{
 			try
 			{
