@@ -223,7 +223,7 @@ namespace ValraRen.Obvobex.ScheduleMonitor
 			this.RefreshToolStripButton.Name = "RefreshToolStripButton";
 			this.RefreshToolStripButton.Size = new System.Drawing.Size(66, 22);
 			this.RefreshToolStripButton.Text = "Refresh";
-			this.RefreshToolStripButton.Click += new System.EventHandler(this.RefreshButton_Click);
+			this.RefreshToolStripButton.Click += new System.EventHandler(this.RefreshToolStripButton_Click);
 			// 
 			// AutoRefreshToolStripButton
 			// 
@@ -233,7 +233,7 @@ namespace ValraRen.Obvobex.ScheduleMonitor
 			this.AutoRefreshToolStripButton.Name = "AutoRefreshToolStripButton";
 			this.AutoRefreshToolStripButton.Size = new System.Drawing.Size(95, 22);
 			this.AutoRefreshToolStripButton.Text = "Auto Refresh";
-			this.AutoRefreshToolStripButton.Click += new System.EventHandler(this.AutoRefreshCheckBox_CheckedChanged);
+			this.AutoRefreshToolStripButton.Click += new System.EventHandler(this.AutoRefreshToolStripButton_Click);
 			// 
 			// toolStripSeparator1
 			// 
@@ -290,7 +290,7 @@ namespace ValraRen.Obvobex.ScheduleMonitor
 			this.SsisTaskToolStripMenuItem.Name = "SsisTaskToolStripMenuItem";
 			this.SsisTaskToolStripMenuItem.Size = new System.Drawing.Size(169, 22);
 			this.SsisTaskToolStripMenuItem.Text = "SSIS Tasks";
-			this.SsisTaskToolStripMenuItem.Click += new System.EventHandler(this.IncludeSsisTasksCheckBox_CheckedChanged);
+			this.SsisTaskToolStripMenuItem.Click += new System.EventHandler(this.SsisTaskToolStripMenuItem_Click);
 			// 
 			// toolStripSeparator5
 			// 
@@ -303,7 +303,7 @@ namespace ValraRen.Obvobex.ScheduleMonitor
 			this.DiskUsageToolStripMenuItem.Name = "DiskUsageToolStripMenuItem";
 			this.DiskUsageToolStripMenuItem.Size = new System.Drawing.Size(169, 22);
 			this.DiskUsageToolStripMenuItem.Text = "Disk Usage";
-			this.DiskUsageToolStripMenuItem.Click += new System.EventHandler(this.IncludeDiskUsageCheckBox_CheckedChanged);
+			this.DiskUsageToolStripMenuItem.Click += new System.EventHandler(this.DiskUsageToolStripMenuItem_Click);
 			// 
 			// SqlMemoryToolStripMenuItem
 			// 
@@ -311,7 +311,7 @@ namespace ValraRen.Obvobex.ScheduleMonitor
 			this.SqlMemoryToolStripMenuItem.Name = "SqlMemoryToolStripMenuItem";
 			this.SqlMemoryToolStripMenuItem.Size = new System.Drawing.Size(169, 22);
 			this.SqlMemoryToolStripMenuItem.Text = "Cpu && Memory";
-			this.SqlMemoryToolStripMenuItem.Click += new System.EventHandler(this.IncludeSqlMemoryCheckBox_CheckedChanged);
+			this.SqlMemoryToolStripMenuItem.Click += new System.EventHandler(this.SqlMemoryToolStripMenuItem_Click);
 			// 
 			// IoToolStripMenuItem
 			// 
@@ -319,7 +319,7 @@ namespace ValraRen.Obvobex.ScheduleMonitor
 			this.IoToolStripMenuItem.Name = "IoToolStripMenuItem";
 			this.IoToolStripMenuItem.Size = new System.Drawing.Size(169, 22);
 			this.IoToolStripMenuItem.Text = "IO";
-			this.IoToolStripMenuItem.Click += new System.EventHandler(this.IncludeIoCheckBox_CheckedChanged);
+			this.IoToolStripMenuItem.Click += new System.EventHandler(this.IoToolStripMenuItem_Click);
 			// 
 			// toolStripSeparator4
 			// 
@@ -332,7 +332,7 @@ namespace ValraRen.Obvobex.ScheduleMonitor
 			this.ErrorLogsToolStripMenuItem.Name = "ErrorLogsToolStripMenuItem";
 			this.ErrorLogsToolStripMenuItem.Size = new System.Drawing.Size(169, 22);
 			this.ErrorLogsToolStripMenuItem.Text = "Error Logs";
-			this.ErrorLogsToolStripMenuItem.Click += new System.EventHandler(this.IncludeErrorLogsCheckBox_CheckedChanged);
+			this.ErrorLogsToolStripMenuItem.Click += new System.EventHandler(this.ErrorLogsToolStripMenuItem_Click);
 			// 
 			// MaintenancePlanToolStripMenuItem
 			// 
@@ -340,7 +340,7 @@ namespace ValraRen.Obvobex.ScheduleMonitor
 			this.MaintenancePlanToolStripMenuItem.Name = "MaintenancePlanToolStripMenuItem";
 			this.MaintenancePlanToolStripMenuItem.Size = new System.Drawing.Size(169, 22);
 			this.MaintenancePlanToolStripMenuItem.Text = "Maintenance Plan";
-			this.MaintenancePlanToolStripMenuItem.Click += new System.EventHandler(this.IncludeMaintenancePlanLogCheckBox_CheckedChanged);
+			this.MaintenancePlanToolStripMenuItem.Click += new System.EventHandler(this.MaintenancePlanToolStripMenuItem_Click);
 			// 
 			// toolStripSeparator2
 			// 
@@ -353,7 +353,7 @@ namespace ValraRen.Obvobex.ScheduleMonitor
 			this.AttunityToolStripMenuItem.Name = "AttunityToolStripMenuItem";
 			this.AttunityToolStripMenuItem.Size = new System.Drawing.Size(169, 22);
 			this.AttunityToolStripMenuItem.Text = "Attunity";
-			this.AttunityToolStripMenuItem.Click += new System.EventHandler(this.IncludeAttunityCheckBox_CheckedChanged);
+			this.AttunityToolStripMenuItem.Click += new System.EventHandler(this.AttunityToolStripMenuItem_Click);
 			// 
 			// AttunityTablesToolStripMenuItem
 			// 
@@ -361,7 +361,7 @@ namespace ValraRen.Obvobex.ScheduleMonitor
 			this.AttunityTablesToolStripMenuItem.Name = "AttunityTablesToolStripMenuItem";
 			this.AttunityTablesToolStripMenuItem.Size = new System.Drawing.Size(169, 22);
 			this.AttunityTablesToolStripMenuItem.Text = "Attunity Tables";
-			this.AttunityTablesToolStripMenuItem.Click += new System.EventHandler(this.IncludeAttunityTableDetailsCheckBox_CheckedChanged);
+			this.AttunityTablesToolStripMenuItem.Click += new System.EventHandler(this.AttunityTablesToolStripMenuItem_Click);
 			// 
 			// toolStripSeparator10
 			// 
@@ -387,7 +387,7 @@ namespace ValraRen.Obvobex.ScheduleMonitor
 			this.TesseractToolStripMenuItem.Name = "TesseractToolStripMenuItem";
 			this.TesseractToolStripMenuItem.Size = new System.Drawing.Size(169, 22);
 			this.TesseractToolStripMenuItem.Text = "Tesseract";
-			this.TesseractToolStripMenuItem.Click += new System.EventHandler(this.IncludeTesseractCheckBox_CheckedChanged);
+			this.TesseractToolStripMenuItem.Click += new System.EventHandler(this.TesseractToolStripMenuItem_Click);
 			// 
 			// NovitchokToolStripMenuItem
 			// 
@@ -426,7 +426,7 @@ namespace ValraRen.Obvobex.ScheduleMonitor
 			this.ZoomFitToolStripButton.Name = "ZoomFitToolStripButton";
 			this.ZoomFitToolStripButton.Size = new System.Drawing.Size(24, 22);
 			this.ZoomFitToolStripButton.Text = "Fit";
-			this.ZoomFitToolStripButton.Click += new System.EventHandler(this.FitButton_Click);
+			this.ZoomFitToolStripButton.Click += new System.EventHandler(this.ZoomFitToolStripButton_Click);
 			// 
 			// ZoomMinusToolStripButton
 			// 
@@ -436,7 +436,7 @@ namespace ValraRen.Obvobex.ScheduleMonitor
 			this.ZoomMinusToolStripButton.Name = "ZoomMinusToolStripButton";
 			this.ZoomMinusToolStripButton.Size = new System.Drawing.Size(23, 22);
 			this.ZoomMinusToolStripButton.Text = "-";
-			this.ZoomMinusToolStripButton.Click += new System.EventHandler(this.ZoomMinusButton_Click);
+			this.ZoomMinusToolStripButton.Click += new System.EventHandler(this.ZoomMinusToolStripButton_Click);
 			// 
 			// ZoomPlusToolStripButton
 			// 
@@ -446,7 +446,7 @@ namespace ValraRen.Obvobex.ScheduleMonitor
 			this.ZoomPlusToolStripButton.Name = "ZoomPlusToolStripButton";
 			this.ZoomPlusToolStripButton.Size = new System.Drawing.Size(23, 22);
 			this.ZoomPlusToolStripButton.Text = "+";
-			this.ZoomPlusToolStripButton.Click += new System.EventHandler(this.ZoomPlusButton_Click);
+			this.ZoomPlusToolStripButton.Click += new System.EventHandler(this.ZoomPlusToolStripButton_Click);
 			// 
 			// toolStripSeparator8
 			// 
@@ -462,7 +462,7 @@ namespace ValraRen.Obvobex.ScheduleMonitor
 			this.HighlightSelectedItemsToolStripButton.Name = "HighlightSelectedItemsToolStripButton";
 			this.HighlightSelectedItemsToolStripButton.Size = new System.Drawing.Size(140, 22);
 			this.HighlightSelectedItemsToolStripButton.Text = "Highlight Selected Items";
-			this.HighlightSelectedItemsToolStripButton.Click += new System.EventHandler(this.HighlightSelectedItemsCheckBox_CheckedChanged);
+			this.HighlightSelectedItemsToolStripButton.Click += new System.EventHandler(this.HighlightSelectedItemsToolStripButton_Click);
 			// 
 			// TimeCursorToolStripLabel
 			// 

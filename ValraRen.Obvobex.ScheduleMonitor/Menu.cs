@@ -196,7 +196,7 @@ namespace ValraRen.Obvobex.ScheduleMonitor
 				// This makes SSIS Tasks enabled only when SSIS Packages is checked. It also saves
 				// IncludeSsisPackage again and tints the Refresh button.
 				this.SsisPackageToolStripMenuItem_Click(this, null);
-				this.IncludeAttunityCheckBox_CheckedChanged(this, null);
+				this.AttunityToolStripMenuItem_Click(this, null);
 			}
 			catch (Exception) { }
 			// This is set again outside the try, so the toolbar still responds if loading threw
@@ -247,7 +247,7 @@ namespace ValraRen.Obvobex.ScheduleMonitor
 			}
 		}
 
-		private void RefreshButton_Click(
+		private void RefreshToolStripButton_Click(
 			Object sender,
 			EventArgs e)
 		{
@@ -293,7 +293,7 @@ namespace ValraRen.Obvobex.ScheduleMonitor
 		/// This is wired to Click on a CheckOnClick button, so Checked already holds the new state
 		/// here. The same holds for every menu item handler below.
 		/// </summary>
-		private void AutoRefreshCheckBox_CheckedChanged(
+		private void AutoRefreshToolStripButton_Click(
 			Object sender,
 			EventArgs e)
 		{
@@ -357,7 +357,7 @@ namespace ValraRen.Obvobex.ScheduleMonitor
 			catch (Exception) { }
 		}
 
-		private void IncludeErrorLogsCheckBox_CheckedChanged(
+		private void ErrorLogsToolStripMenuItem_Click(
 			Object sender,
 			EventArgs e)
 		{
@@ -370,7 +370,7 @@ namespace ValraRen.Obvobex.ScheduleMonitor
 			catch (Exception) { }
 		}
 
-		private void IncludeDiskUsageCheckBox_CheckedChanged(
+		private void DiskUsageToolStripMenuItem_Click(
 			Object sender,
 			EventArgs e)
 		{
@@ -383,7 +383,7 @@ namespace ValraRen.Obvobex.ScheduleMonitor
 			catch (Exception) { }
 		}
 
-		private void IncludeSqlMemoryCheckBox_CheckedChanged(
+		private void SqlMemoryToolStripMenuItem_Click(
 			Object sender,
 			EventArgs e)
 		{
@@ -396,7 +396,7 @@ namespace ValraRen.Obvobex.ScheduleMonitor
 			catch (Exception) { }
 		}
 
-		private void IncludeIoCheckBox_CheckedChanged(
+		private void IoToolStripMenuItem_Click(
 			Object sender,
 			EventArgs e)
 		{
@@ -409,7 +409,7 @@ namespace ValraRen.Obvobex.ScheduleMonitor
 			catch (Exception) { }
 		}
 
-		private void IncludeSsisTasksCheckBox_CheckedChanged(
+		private void SsisTaskToolStripMenuItem_Click(
 			Object sender,
 			EventArgs e)
 		{
@@ -422,7 +422,7 @@ namespace ValraRen.Obvobex.ScheduleMonitor
 			catch (Exception) { }
 		}
 
-		private void IncludeMaintenancePlanLogCheckBox_CheckedChanged(
+		private void MaintenancePlanToolStripMenuItem_Click(
 			Object sender,
 			EventArgs e)
 		{
@@ -435,7 +435,7 @@ namespace ValraRen.Obvobex.ScheduleMonitor
 			catch (Exception) { }
 		}
 
-		private void IncludeAttunityCheckBox_CheckedChanged(
+		private void AttunityToolStripMenuItem_Click(
 			Object sender,
 			EventArgs e)
 		{
@@ -450,7 +450,7 @@ namespace ValraRen.Obvobex.ScheduleMonitor
 			catch (Exception) { }
 		}
 
-		private void IncludeTesseractCheckBox_CheckedChanged(
+		private void TesseractToolStripMenuItem_Click(
 			Object sender,
 			EventArgs e)
 		{
@@ -498,7 +498,7 @@ namespace ValraRen.Obvobex.ScheduleMonitor
 			catch (Exception) { }
 		}
 
-		private void IncludeAttunityTableDetailsCheckBox_CheckedChanged(object sender, EventArgs e)
+		private void AttunityTablesToolStripMenuItem_Click(object sender, EventArgs e)
 		{
 			try
 			{
@@ -664,7 +664,7 @@ namespace ValraRen.Obvobex.ScheduleMonitor
 			catch (Exception) { }
 		}
 
-		private void FitButton_Click(
+		private void ZoomFitToolStripButton_Click(
 			Object sender,
 			EventArgs e)
 		{
@@ -676,7 +676,7 @@ namespace ValraRen.Obvobex.ScheduleMonitor
 			catch (Exception) { }
 		}
 
-		private void ZoomPlusButton_Click(
+		private void ZoomPlusToolStripButton_Click(
 			Object sender,
 			EventArgs e)
 		{
@@ -688,7 +688,7 @@ namespace ValraRen.Obvobex.ScheduleMonitor
 			catch (Exception) { }
 		}
 
-		private void ZoomMinusButton_Click(
+		private void ZoomMinusToolStripButton_Click(
 			Object sender,
 			EventArgs e)
 		{
@@ -704,7 +704,7 @@ namespace ValraRen.Obvobex.ScheduleMonitor
 		/// <summary>
 		/// Unlike Preview Details, this state is not saved to CustomRegistry.
 		/// </summary>
-		private void HighlightSelectedItemsCheckBox_CheckedChanged(
+		private void HighlightSelectedItemsToolStripButton_Click(
 			Object sender,
 			EventArgs e)
 		{
