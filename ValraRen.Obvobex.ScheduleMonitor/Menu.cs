@@ -712,7 +712,7 @@ namespace ValraRen.Obvobex.ScheduleMonitor
 			{
 				if (!this._Ready) { return; }
 				this.HighlightSelectedItemsHandler?.Invoke(sender, new HighlightSelectedItemsEventArgs
-				{ DoHightlight = this.HighlightSelectedItemsToolStripButton.Checked });
+				{ DoHighlight = this.HighlightSelectedItemsToolStripButton.Checked });
 			}
 			catch (Exception) { }
 		}
@@ -745,7 +745,7 @@ namespace ValraRen.Obvobex.ScheduleMonitor
 
 		public class HighlightSelectedItemsEventArgs : EventArgs
 		{
-			public Boolean DoHightlight;
+			public Boolean DoHighlight;
 		}
 
 		public class PreviewDetailsEventArgs : EventArgs

@@ -97,7 +97,7 @@ namespace ValraRen.Obvobex.ScheduleMonitor
             _MonitorMenu.ZoomFitHandler += _ScheduleControl.MonitorMenu_ZoomFitHandler;
             _MonitorMenu.ZoomPlusHandler += _ScheduleControl.MonitorMenu_ZoomPlusHandler;
             _MonitorMenu.ZoomMinusHandler += _ScheduleControl.MonitorMenu_ZoomMinusHandler;
-            _MonitorMenu.HighlightSelectedItemsHandler += _ScheduleControl.MonitorMenu_HightlightSelectedItemsHandler;
+            _MonitorMenu.HighlightSelectedItemsHandler += _ScheduleControl.MonitorMenu_HighlightSelectedItemsHandler;
             _MonitorMenu.PreviewDetailsHandler += _ScheduleControl.MonitorMenu_PreviewDetailsHandler;
 
             // The reverse direction: the schedule control reports its time cursor and last refresh

@@ -453,9 +453,9 @@ namespace ValraRen.Obvobex.ScheduleMonitor
         public void MonitorMenu_ZoomPlusHandler(object Sender, EventArgs e) { Zoom(Math.Min(_Zoom * 2, MaxScheduleWidth / HeightUnit)); }
         public void MonitorMenu_ZoomMinusHandler(object Sender, EventArgs e) { Zoom(Math.Max(_Zoom / 2, 1)); }
 
-        public void MonitorMenu_HightlightSelectedItemsHandler(object Sender, Menu.HighlightSelectedItemsEventArgs e)
+        public void MonitorMenu_HighlightSelectedItemsHandler(object Sender, Menu.HighlightSelectedItemsEventArgs e)
         {
-            _HighlightSelectedItems = e.DoHightlight;
+            _HighlightSelectedItems = e.DoHighlight;
             if (!_HighlightSelectedItems)
                 Plexi_Hide(false, false, true);
         }
