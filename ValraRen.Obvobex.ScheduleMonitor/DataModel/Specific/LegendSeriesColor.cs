@@ -149,7 +149,7 @@ namespace ValraRen.Obvobex.ScheduleMonitor.DataModel.Specific
           Color = LegendSeriesSolidColor.GetNextColor(Series.Count);
         }
 
-        Series.Add(Name, new LegendSeriesSolidColor(Color) as LegendSeriesColor);
+        Series.Add(Name, new LegendSeriesSolidColor(Color));
       }
     }
 

@@ -359,7 +359,7 @@ AND ja.stop_execution_date IS NULL
 								// day's runs of one job get their own row under the category.
 								var KeyJob = !this._SplitByDay ?
 									(AbstractKey) new JobKey(CategoryName, JobName) :
-									(AbstractKey) new JobHistoryKey(CategoryName, JobName, RunDate);
+									new JobHistoryKey(CategoryName, JobName, RunDate);
 
 								Row RowJob;
 
