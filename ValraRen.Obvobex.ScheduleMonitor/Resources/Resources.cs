@@ -3,7 +3,7 @@ using System.Drawing;
 namespace ValraRen.Obvobex.ScheduleMonitor.Resources
 {
     /// <summary>
-    /// The images and the icon of the monitor. The original art is missing: each one is a blank
+    /// The images and the icon of the monitor. The art is missing: each one is a blank
     /// placeholder of the size its name gives (16 pixels otherwise).
     /// </summary>
     public class Resources
