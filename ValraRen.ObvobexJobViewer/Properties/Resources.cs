@@ -3,7 +3,7 @@ using System.Drawing;
 namespace ValraRen.ObvobexJobViewer.Properties
 {
     /// <summary>
-    /// The deploy window's art. The original is missing: each image is a blank placeholder.
+    /// The deploy window's art. It is missing: each image is a blank placeholder.
     /// </summary>
     internal class Resources
     {
